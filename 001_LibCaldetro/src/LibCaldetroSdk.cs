@@ -73,14 +73,14 @@ namespace LibCaldetro
         /// </summary>
         public void OpenPurge()
         {
-            if (mPidDev != null) mPidDev.ChangeWinTempLnpControlModel(eControlType.Heat);
+            if (mPidDev != null) mPidDev.ChangeWinTempLnpControlModel(eControlType.eOpenLiquidPump);
         }
         /// <summary>
         /// 关电导吹扫
         /// </summary>
         public void ClosePurge()
         {
-            if (mPidDev != null) mPidDev.ChangeWinTempLnpControlModel(eControlType.Protect);
+            if (mPidDev != null) mPidDev.ChangeWinTempLnpControlModel(eControlType.eCloseLiquidPump);
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace Brironix.LibComm
             return -1;
         }
 
-        public virtual int SendCommand(byte[] cmd,ref byte[] recv,int waitTimes)
+        public virtual int SendCommand(byte[] cmd,ref byte[] recv,int waitTimes = 20)
         {
             return -1;
         }

@@ -5,8 +5,6 @@
  * the reply as a number.
  */
 using System;
-using Brironix.DevCommShare;
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

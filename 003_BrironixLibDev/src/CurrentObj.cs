@@ -3,7 +3,6 @@
  * DevObj, with both flags false for serial use. WriteCmd accepts every listed DevCmd but does
  * nothing for any of them.
  */
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

@@ -132,4 +132,13 @@ namespace Brironix.LibDev
         eOpenLiquidPump = 0,
         eCloseLiquidPump = 1,
     }
+
+    // PID参数
+    public struct PidParam
+    {
+        public double valueP;
+        public double valueI;
+        public double valueD;
+        public double pidTemperature;
+    }
 }

@@ -7,8 +7,6 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Brironix.DevCommShare;
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

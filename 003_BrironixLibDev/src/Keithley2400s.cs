@@ -7,7 +7,6 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

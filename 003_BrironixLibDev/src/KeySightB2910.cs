@@ -8,7 +8,6 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

@@ -11,7 +11,6 @@ using Brironix.LibOther;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using System.Xml.Serialization;
 
 namespace Brironix.LibDev

@@ -10,8 +10,6 @@
  */
 using System.Collections.Generic;
 using System.Threading;
-using Brironix.DevCommShare;
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

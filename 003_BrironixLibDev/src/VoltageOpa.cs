@@ -6,8 +6,6 @@
  */
 using System;
 using System.Text.RegularExpressions;
-using Brironix.DevCommShare;
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {

@@ -2,7 +2,6 @@
  * A current source that adds nothing to CurrentObj; its two constructors forward to the serial or
  * network base constructor.
  */
-using Brironix.LibPublic;
 
 namespace Brironix.LibDev
 {
