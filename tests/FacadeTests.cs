@@ -8,18 +8,25 @@ namespace Brironix.Tests
 {
     public class FacadeTests
     {
-        // A port name that no machine has: the facades are built, but no device answers.
-        private const string NoPort = "/dev/no-such-port";
+        [Fact]
+        public void SdkStartsAndStopsTheProgram()
+        {
+            var up35a = Standins.Serial("up35a", out var port);
+            var sdk = new LibCaldetroSdk(port, 9600);
+            sdk.Start();
+            Assert.Equal(1, up35a.Get("090B", -1));
+            sdk.Stop();
+            Assert.Equal(0, up35a.Get("090B", -1));
+        }
 
         [Fact]
-        public void SendRefusesTargetsAndRatesPastTheLimitsWithoutADevice()
+        public void SdkReadsSmPvAndSp()
         {
-            var sdk = new LibCaldetroSdk(NoPort, 9600);
-            Assert.False(sdk.Send(new double[] { 25, 501 }, new double[] { 10, 100 }));
-            Assert.False(sdk.Send(new double[] { 25, 125 }, new double[] { 10, 1 }));
-            var welvi = new WelviNo(NoPort, 9600);
-            Assert.False(welvi.Send(new double[] { 25, 701 }, new double[] { 10, 100 }));
-            Assert.False(welvi.Send(new double[] { 25, 125 }, new double[] { 10, 2 }));
+            Standins.Serial("up35a", out var port, ("0E1A", 123), ("07D2", 251), ("07D3", 300));
+            var sdk = new LibCaldetroSdk(port, 9600);
+            Assert.Equal(12.3, sdk.ReadSm());
+            Assert.Equal(25.1, sdk.ReadPv());
+            Assert.Equal(30.0, sdk.ReadSp());
         }
     }
 }

@@ -747,6 +747,7 @@ namespace Brironix.LibDev
             // Reads the same register that SetWinTempLnpVolt writes when isHeat is false. volt
             // receives the raw unsigned register value, so a stored 1300 comes back as 1300.
             byte[] cmd = new byte[] { 0x01, 0x03, 0x12, 0x58, 0x00, 0x01, 0x00, 0x00 };
+            CalcCrc18(cmd, 0, 6, ref cmd[6], ref cmd[7]);
             byte[] response = new byte[16];
             lock (this)
             {

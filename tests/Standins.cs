@@ -1,0 +1,26 @@
+using System.IO;
+using System.Threading;
+using DeviceStandin;
+
+namespace Brironix.Tests
+{
+    /// <summary>
+    /// Starts a device stand-in for a test, with its memory preset, on a serial line of its own.
+    /// </summary>
+    internal static class Standins
+    {
+        private static int _next;
+
+        public static Standin Serial(string device, out string port, params (string name, double value)[] presets)
+        {
+            var standin = Standin.Create(device);
+            foreach (var (name, value) in presets)
+            {
+                standin.Memory[name] = value;
+            }
+            port = Path.Combine(Path.GetTempPath(), "standin-" + System.Environment.ProcessId + "-" + Interlocked.Increment(ref _next));
+            standin.StartSerial(port);
+            return standin;
+        }
+    }
+}
