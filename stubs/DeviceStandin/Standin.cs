@@ -56,6 +56,8 @@ namespace DeviceStandin
                 case "up35a":
                 case "up55a":
                     return new Standin(new Modbus());
+                case "tc600":
+                    return new Standin(new Tc600());
                 default:
                     throw new ArgumentException("unknown device " + device);
             }

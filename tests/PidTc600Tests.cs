@@ -1,0 +1,49 @@
+using Brironix.LibDev;
+using Xunit;
+
+namespace Brironix.Tests
+{
+    public class PidTc600Tests
+    {
+        [Fact]
+        public void Tc600ReadsUploadsRunsAndTunes()
+        {
+            var tc600 = Standins.Serial("tc600", out var port, ("SV", 25), ("PV", 37), ("SYST:Version", 1));
+            var pid = (PidObj)DevObj.Create(new DevConfigParam { comPort = port, baudRate = 9600, dataBits = 8, DeviceType = DevType.EPidTc600, ProtocolType = DevProtocolType.ESerialType });
+            Assert.True(pid.MStatus);
+            var temps = new double[2];
+            Assert.True(pid.ReadSp(ref temps));
+            Assert.Equal(new[] { 37.0, 25.0 }, temps);
+
+            var program = new PidPoint();
+            program.Add(10, 30);
+            program.Add(20.7, 40.456);
+            program.Add(30, -5);
+            Assert.True(pid.Send(program));
+            Assert.Equal(new[] { 30, 10, 40.46, 20, -5, 30 }, new[] { tc600.Get("LOOP:TEMP 1"), tc600.Get("LOOP:TIME 1"),
+                tc600.Get("LOOP:TEMP 2"), tc600.Get("LOOP:TIME 2"), tc600.Get("LOOP:TEMP 3"), tc600.Get("LOOP:TIME 3") });
+            Assert.Equal(1, tc600.Get("CONT:START"));
+            pid.Stop();
+            Assert.Equal(0, tc600.Get("CONT:START", -1));
+            Assert.True(pid.SetTimeUnit(TimeUintType.EMmss));
+
+            var tables = new PidParam[8];
+            for (int i = 0; i < 8; i++)
+            {
+                tables[i] = new PidParam { valueP = i + 1.5, valueI = i + 20, valueD = i + 0.25, pidTemperature = 10 * i - 30 };
+            }
+            Assert.True(pid.WritellPid(ref tables));
+            Assert.Equal(new[] { 8.5, 27, 7.25, 40 }, new[] { tc600.Get("LOOP:PGAIN 8"), tc600.Get("LOOP:IGAIN 8"), tc600.Get("LOOP:DGAIN 8"), tc600.Get("LOOP:PIDT 8") });
+            var read = new PidParam[8];
+            Assert.True(pid.ReadllPid(ref read));
+            Assert.Equal(tables, read);
+            Assert.True(pid.WriteP(0, 3.25) && pid.WriteI(0, 4) && pid.WriteD(0, 0.5));
+            Assert.Equal(new[] { 3.25, 4, 0.5 }, new[] { pid.ReadP(0), pid.ReadI(0), pid.ReadD(0) });
+
+            Assert.True(pid.StartAutoTun(3, 60));
+            Assert.Equal(new[] { 3, 60, 1.0 }, new[] { tc600.Get("LOOP:TABL"), tc600.Get("LOOP:PIDT 3"), tc600.Get("CONT:ATPID") });
+            Assert.True(pid.StopAutoTun(3));
+            Assert.Equal(0, tc600.Get("CONT:ATPID", -1));
+        }
+    }
+}
