@@ -56,6 +56,9 @@ namespace DeviceStandin
                 case "up35a":
                 case "up55a":
                     return new Standin(new Modbus());
+                case "e5an":
+                case "e5art":
+                    return new Standin(new E5());
                 default:
                     throw new ArgumentException("unknown device " + device);
             }
