@@ -58,6 +58,9 @@ namespace DeviceStandin
                     return new Standin(new Modbus());
                 case "tc600":
                     return new Standin(new Tc600());
+                case "e5an":
+                case "e5art":
+                    return new Standin(new E5());
                 default:
                     throw new ArgumentException("unknown device " + device);
             }
