@@ -129,7 +129,7 @@ namespace Brironix.LibDev
             int iSigment = ReadSigment();
 
             // Both values start at -1.0 and stay there if ReadRemainTime fails before parsing. On
-            // success ReadRemainTime adds onto passTime rather than replacing it.
+            // success ReadRemainTime replaces them.
             double passTime = -1.0, remainTime = -1.0;
             ReadRemainTime(iSigment, ref passTime, ref remainTime);
             data[2] = passTime;     //已经运行时间
@@ -205,7 +205,7 @@ namespace Brironix.LibDev
                     // Uses integer arithmetic, (val / 100) * 60 + val % 60; for val 45 this gives
                     // 0 * 60 + 45 = 45 minutes.
                     val = Int16.Parse(strResult, System.Globalization.NumberStyles.AllowHexSpecifier);
-                    passTimes += ((val / 100) * 60 + val % 60);  //已经运行时间
+                    passTimes = ((val / 100) * 60 + val % 60);  //已经运行时间
                     if (mPidSendData != null && mPidSendData.sendTimes.Count > 0)
                     {
                         // Adds the configured minutes of the earlier segments. With sigment 2 and

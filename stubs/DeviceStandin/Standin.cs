@@ -56,6 +56,9 @@ namespace DeviceStandin
                 case "up35a":
                 case "up55a":
                     return new Standin(new Modbus());
+                case "fp23":
+                case "fp93":
+                    return new Standin(new Fp());
                 default:
                     throw new ArgumentException("unknown device " + device);
             }
