@@ -61,6 +61,9 @@ namespace DeviceStandin
                 case "e5an":
                 case "e5art":
                     return new Standin(new E5());
+                case "fp23":
+                case "fp93":
+                    return new Standin(new Fp());
                 default:
                     throw new ArgumentException("unknown device " + device);
             }
