@@ -22,5 +22,19 @@ namespace Brironix.Tests
             standin.StartSerial(port);
             return standin;
         }
+
+        /// <summary>
+        /// The same on a TCP port of its own on 127.0.0.1.
+        /// </summary>
+        public static Standin Tcp(string device, out int port, params (string name, double value)[] presets)
+        {
+            var standin = Standin.Create(device);
+            foreach (var (name, value) in presets)
+            {
+                standin.Memory[name] = value;
+            }
+            port = standin.StartTcp(0);
+            return standin;
+        }
     }
 }

@@ -27,6 +27,14 @@ namespace DeviceStandin
         public Standin Device;
 
         public abstract int Take(List<byte> input, out byte[] reply);
+
+        /// <summary>
+        /// What the device sends on its own, without a request, or null; asked every 20 ms.
+        /// </summary>
+        public virtual byte[] Unasked()
+        {
+            return null;
+        }
     }
 
     public class Standin
@@ -56,6 +64,18 @@ namespace DeviceStandin
                 case "up35a":
                 case "up55a":
                     return new Standin(new Modbus());
+                case "voltageopa":
+                    return new Standin(new VoltageBoard());
+                case "cht3542":
+                    return new Standin(new Meter("CHT3545"));
+                case "mr3544":
+                    return new Standin(new Meter("RM354"));
+                case "keysightb2910":
+                    return new Standin(new Meter("B2910"));
+                case "keithley2000s":
+                    return new Standin(new Meter("2000"));
+                case "keithley2400s":
+                    return new Standin(new Meter("2400"));
                 default:
                     throw new ArgumentException("unknown device " + device);
             }
@@ -101,7 +121,8 @@ namespace DeviceStandin
 
         /// <summary>
         /// Opens a pseudo-terminal, links its far end at linkPath and answers on a background
-        /// thread. The link is the port name the library opens.
+        /// thread, and sends what the device offers unasked on another. The link is the port name
+        /// the library opens.
         /// </summary>
         public void StartSerial(string linkPath)
         {
@@ -109,6 +130,18 @@ namespace DeviceStandin
             File.Delete(linkPath);
             File.CreateSymbolicLink(linkPath, slave);
             Run(() => Serve(buf => Native.Read(fd, buf), reply => Native.write(fd, reply, (IntPtr)reply.Length)));
+            Run(() =>
+            {
+                while (true)
+                {
+                    var frame = _protocol.Unasked();
+                    if (frame != null)
+                    {
+                        Native.write(fd, frame, (IntPtr)frame.Length);
+                    }
+                    Thread.Sleep(20);
+                }
+            });
         }
 
         /// <summary>
