@@ -12,16 +12,11 @@ namespace Brironix.Tests
     {
         private const string NoPort = "/dev/no-such-port";
 
-        private static DevConfigParam Serial(DevType type, string port)
-        {
-            return new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ESerialType, comPort = port, baudRate = 9600, dataBits = 8 };
-        }
-
         [Fact]
         public void CreateBuildsAndChecksTheDeviceOnItsLink()
         {
             Standins.Serial("up35a", out var port);
-            var serial = DevObj.Create(Serial(DevType.EPidUP35A, port));
+            var serial = Standins.Create(DevType.EPidUP35A, port);
             Assert.IsType<PidUp35A>(serial);
             Assert.True(serial.MStatus);
 
@@ -53,18 +48,18 @@ namespace Brironix.Tests
             };
             foreach (var (type, name) in classes)
             {
-                Assert.Equal(name, DevObj.Create(Serial(type, NoPort)).GetType().Name);
+                Assert.Equal(name, Standins.Create(type, NoPort).GetType().Name);
             }
-            Assert.Null(DevObj.Create(Serial(DevType.EPidHeatTable, NoPort)));
-            Assert.Null(DevObj.Create(Serial(DevType.ESpec500, NoPort)));
-            Assert.Null(DevObj.Create(Serial(DevType.ECurrentStm32V1, NoPort)));
+            Assert.Null(Standins.Create(DevType.EPidHeatTable, NoPort));
+            Assert.Null(Standins.Create(DevType.ESpec500, NoPort));
+            Assert.Null(Standins.Create(DevType.ECurrentStm32V1, NoPort));
             Assert.Null(DevObj.Create(new DevConfigParam { DeviceType = DevType.EPidUP35A, comPort = NoPort }));
         }
 
         [Fact]
         public void VirtualPidRampsTheSetPointOfASentProgram()
         {
-            var pid = (PidObj)DevObj.Create(Serial(DevType.EVirtualPid, "virtual-pid"));
+            var pid = (PidObj)Standins.Create(DevType.EVirtualPid, "virtual-pid");
             Assert.True(pid.MStatus);
             var program = new PidPoint();
             program.Add(0, 20);

@@ -8,23 +8,19 @@ namespace Brironix.Tests
 {
     public class MeterTests
     {
-        private static DevObj Create(DevType type, string port)
-        {
-            return DevObj.Create(new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ESerialType, comPort = port, baudRate = 9600, dataBits = 8 });
-        }
-
         /// <summary>
         /// A meter over TCP, with its readings preset. The link connects while the device checks
         /// it, and the check can lose that race; it is then built again, at most three times.
         /// </summary>
         private static VoltageObj Meter(DevType type, string device, out Standin standin, params double[] values)
         {
-            standin = Standin.Create(device);
+            var presets = new (string, double)[values.Length];
             for (int i = 0; i < values.Length; i++)
             {
-                standin.Memory["Value" + i] = values[i];
+                presets[i] = ("Value" + i, values[i]);
             }
-            var param = new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ENetWorkType, IpAddr = "127.0.0.1", Port = standin.StartTcp(0) };
+            standin = Standins.Tcp(device, out var port, presets);
+            var param = new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ENetWorkType, IpAddr = "127.0.0.1", Port = port };
             var meter = (VoltageObj)DevObj.Create(param);
             for (int i = 0; i < 2 && !meter.MStatus; i++)
             {
@@ -58,7 +54,7 @@ namespace Brironix.Tests
         public void Cht3542SetsUpAndReads()
         {
             var cht = Standins.Serial("cht3542", out var port, ("Value0", 0.0125));
-            var meter = (VoltageObj)Create(DevType.ECht3542, port);
+            var meter = (VoltageObj)Standins.Create(DevType.ECht3542, port);
             Assert.True(meter.MStatus);
             meter.Init();
             Assert.Equal(1, cht.Get("RESsistance:RANGe:AUTO"));
@@ -90,7 +86,7 @@ namespace Brironix.Tests
         public void VirtualVoltageReadsAndKeepsItsConfig()
         {
             Standins.Serial("cht3542", out var port);
-            var meter = (VoltageObj)Create(DevType.EVirtualVoltage, port);
+            var meter = (VoltageObj)Standins.Create(DevType.EVirtualVoltage, port);
             Assert.True(meter.MStatus);
             var dt = new double[1];
             Assert.True(meter.Read(ref dt));
@@ -107,7 +103,7 @@ namespace Brironix.Tests
             {
                 port => new ZenlaNex(port, 9600, 8, new CurrentConfig()),
                 port => new CurrentObj(port, 9600, 8, new CurrentConfig()),
-                port => (CurrentObj)Create(DevType.EEVirtualCurrent, port)
+                port => (CurrentObj)Standins.Create(DevType.EEVirtualCurrent, port)
             };
             foreach (var build in builds)
             {
@@ -127,7 +123,7 @@ namespace Brironix.Tests
         public void VirtualMasterAnswersWithoutTheLink()
         {
             var standin = Standins.Serial("cht3542", out var port);
-            var master = (MasterObj)Create(DevType.EVirtualMasterV1, port);
+            var master = (MasterObj)Standins.Create(DevType.EVirtualMasterV1, port);
             Assert.True(master.MStatus);
             master.WriteCmd(DevCmd.eStart, 0);
             master.WriteCmd(DevCmd.eStop, 0);
@@ -150,7 +146,7 @@ namespace Brironix.Tests
             Standins.Serial("cht3542", out var port, ("Value0", 2e24));
             var meters = new[]
             {
-                (VoltageObj)Create(DevType.ECht3542, port),
+                (VoltageObj)Standins.Create(DevType.ECht3542, port),
                 Meter(DevType.EMR354X, "mr3544", out _, 2e24),
                 Meter(DevType.EK2000S, "keithley2000s", out _, 1e38),
                 Meter(DevType.EK2400S, "keithley2400s", out _, 1, 2, 1e38, 4),

@@ -16,7 +16,7 @@ namespace Brironix.Tests
     {
         private static PidObj Create(DevType type, string port)
         {
-            return (PidObj)DevObj.Create(new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ESerialType, comPort = port, baudRate = 9600, dataBits = 8 });
+            return (PidObj)Standins.Create(type, port);
         }
 
         private static PidPoint Program()

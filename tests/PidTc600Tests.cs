@@ -9,7 +9,7 @@ namespace Brironix.Tests
         public void Tc600ReadsUploadsRunsAndTunes()
         {
             var tc600 = Standins.Serial("tc600", out var port, ("SV", 25), ("PV", 37), ("SYST:Version", 1));
-            var pid = (PidObj)DevObj.Create(new DevConfigParam { comPort = port, baudRate = 9600, dataBits = 8, DeviceType = DevType.EPidTc600, ProtocolType = DevProtocolType.ESerialType });
+            var pid = (PidObj)Standins.Create(DevType.EPidTc600, port);
             Assert.True(pid.MStatus);
             var temps = new double[2];
             Assert.True(pid.ReadSp(ref temps));

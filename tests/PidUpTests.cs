@@ -9,7 +9,7 @@ namespace Brironix.Tests
     {
         private static PidObj Create(string port, DevType type)
         {
-            return (PidObj)DevObj.Create(new DevConfigParam { comPort = port, baudRate = 9600, dataBits = 8, DeviceType = type, ProtocolType = DevProtocolType.ESerialType });
+            return (PidObj)Standins.Create(type, port);
         }
 
         private static PidPoint Program(params double[] timeTemp)

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Threading;
+using Brironix.LibDev;
 using DeviceStandin;
 
 namespace Brironix.Tests
@@ -13,11 +14,7 @@ namespace Brironix.Tests
 
         public static Standin Serial(string device, out string port, params (string name, double value)[] presets)
         {
-            var standin = Standin.Create(device);
-            foreach (var (name, value) in presets)
-            {
-                standin.Memory[name] = value;
-            }
+            var standin = Preset(device, presets);
             port = Path.Combine(Path.GetTempPath(), "standin-" + System.Environment.ProcessId + "-" + Interlocked.Increment(ref _next));
             standin.StartSerial(port);
             return standin;
@@ -28,12 +25,26 @@ namespace Brironix.Tests
         /// </summary>
         public static Standin Tcp(string device, out int port, params (string name, double value)[] presets)
         {
+            var standin = Preset(device, presets);
+            port = standin.StartTcp(0);
+            return standin;
+        }
+
+        /// <summary>
+        /// The device a caller builds through DevObj.Create on a serial port.
+        /// </summary>
+        public static DevObj Create(DevType type, string port)
+        {
+            return DevObj.Create(new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ESerialType, comPort = port, baudRate = 9600, dataBits = 8 });
+        }
+
+        private static Standin Preset(string device, (string name, double value)[] presets)
+        {
             var standin = Standin.Create(device);
             foreach (var (name, value) in presets)
             {
                 standin.Memory[name] = value;
             }
-            port = standin.StartTcp(0);
             return standin;
         }
     }
