@@ -83,6 +83,11 @@ namespace Brironix.Tests
             Assert.Equal(80.0, all[1]);
             Assert.Equal(-5.2, all[3]);
             Assert.Equal(300, up35a.Get("1257"));
+            // One past the program's last segment feeds nothing, and the readings still come.
+            up35a.Memory.TryRemove("1257", out _);
+            up35a.Memory["07DF"] = 4;
+            Assert.Equal(80.0, sdk.ReadAll()[1]);
+            Assert.False(up35a.Memory.ContainsKey("1257"));
         }
 
         [Fact]

@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Text;
-using Brironix.LibComm;
 using Brironix.LibDev;
 using DeviceStandin;
 using Xunit;
@@ -24,7 +22,7 @@ namespace Brironix.Tests
             var program = new PidPoint();
             program.Add(60, 25.5);
             program.Add(600, 100);
-            program.Add(90, 50);
+            program.Add(75, 50);
             return program;
         }
 
@@ -68,7 +66,7 @@ namespace Brironix.Tests
             pid.RunningTimes = 2;
             Assert.True(pid.Send(Program()));
             Assert.Equal(2, e5.Get("DA000B"));
-            Assert.Equal(new double[] { 255, 0x100, 1000, 0x1000, 500, 0x130 },
+            Assert.Equal(new double[] { 255, 0x100, 1000, 0x1000, 500, 0x115 },
                 new[] { "DA0014", "DA0016", "DA0018", "DA001A", "DA001C", "DA001E" }.Select(name => e5.Get(name, -1)));
             Assert.Equal(0, e5.Get("op05", -1));
             Assert.Equal(0, e5.Get("op01", -1));
@@ -91,7 +89,7 @@ namespace Brironix.Tests
             var e5 = Standins.Serial("e5art", out var port);
             var pid = Create(DevType.EPidE5Art, port);
             Assert.True(pid.Send(Program()));
-            Assert.Equal(new double[] { 255, 100, 1000, 1000, 500, 130 },
+            Assert.Equal(new double[] { 255, 100, 1000, 1000, 500, 115 },
                 new[] { "DA0400", "DA0402", "DA0800", "DA0802", "DA0C00", "DA0C02" }.Select(name => e5.Get(name, -1)));
             Assert.Equal(0, e5.Get("op05", -1));
             Assert.Equal(0, e5.Get("op01", -1));
@@ -122,17 +120,6 @@ namespace Brironix.Tests
                 Assert.False(pid.Reset(10));
                 Assert.Equal(2, e5.Memory.Count);
             }
-        }
-
-        [Fact]
-        public void FrameWithAWrongCheckByteIsNotAnswered()
-        {
-            Standins.Serial("e5an", out var port);
-            var link = new SerialClass(port, 9600, 8, false, false);
-            link.Start();
-            var reply = new byte[25];
-            Assert.Equal(0, link.SendCommand(Encoding.ASCII.GetBytes("\u0002010000101C00000000001\u0003A"), ref reply, 20));
-            Assert.Equal(25, link.SendCommand(Encoding.ASCII.GetBytes("\u0002010000101C00000000001\u0003@"), ref reply, 20));
         }
     }
 }

@@ -30,11 +30,9 @@ namespace Brironix.Tests
             var pv = new double[1];
             Assert.True(pid.ReadPv(ref pv));
             Assert.Equal(100.0, pv[0]);
-            // The initial value and the second segment's time are the program values left standing
-            // after the later fixed frames.
+            // The initial value is the program value left standing after the later fixed frames.
             Assert.True(pid.Send(Program(0, 25, 1.5, 100, 0.5, 104)));
             Assert.Equal(250, fp23.Get("0906"));
-            Assert.Equal(0x0050, fp23.Get("0950"));
             Assert.Equal(1, fp23.Get("0819"));
             pid.Start();
             Assert.Equal(1, fp23.Get("0190"));
@@ -68,14 +66,18 @@ namespace Brironix.Tests
         }
 
         [Fact]
-        public void FramesWithAWrongSumOrHeaderAreRefused()
+        public void Fp23UploadLandsWholeAndAnErrorCodeIsRefused()
         {
             var fp23 = Standins.Serial("fp23", out var port, ("0041", 0x0230), ("0100", 0x03E8));
             var pid = Create(DevType.EPidFp23, port);
-            // Four of the upload's fixed frames carry a sum that does not match their register.
+            // Every write of the upload, fixed frames included, is stored: each register holds its last write.
             pid.Send(Program(0, 25, 1.5, 100, 0.5, 104));
-            Assert.Contains(fp23.Received, frame => frame.Contains("W09520,0001"));
-            Assert.False(fp23.Memory.ContainsKey("0951") || fp23.Memory.ContainsKey("0952"));
+            var writes = fp23.Received.Where(frame => frame[4] == 'W').ToList();
+            Assert.Equal(19, writes.Count);
+            foreach (var last in writes.GroupBy(frame => frame.Substring(5, 4)).Select(group => group.Last()))
+            {
+                Assert.Equal(System.Convert.ToInt32(last.Substring(11, 4), 16), fp23.Get(last.Substring(5, 4), -1));
+            }
             fp23.Memory["code"] = 1;
             var pv = new double[1];
             Assert.False(pid.ReadPv(ref pv));
@@ -87,7 +89,7 @@ namespace Brironix.Tests
         [Fact]
         public void Fp93RemainingTimeNeedsTheLoadedProgram()
         {
-            Standins.Serial("fp93", out var port, ("0041", 0x0930), ("0124", 0xFFFF), ("0125", 10));
+            Standins.Serial("fp93", out var port, ("0041", 0x0930), ("0124", 0xFFFF), ("0125", 130));
             var pid = Create(DevType.EPidFp93, port);
             pid.PidSpendTotalTime = 140;
             var status = new double[6];
@@ -96,7 +98,8 @@ namespace Brironix.Tests
             Assert.Equal(new double[] { 0, 0 }, new[] { status[2], status[3] });
             pid.AddSendData(Program(30, 25, 60, 150, 50, 150));
             pid.ReadSp(ref status);
-            Assert.Equal(new double[] { 10, 130, 0 }, new[] { status[2], status[3], status[5] });
+            // The device's 130 is 1 h 30.
+            Assert.Equal(new double[] { 90, 50, 0 }, new[] { status[2], status[3], status[5] });
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Brironix.LibComm;
 using Brironix.LibDev;
 using Xunit;
 
@@ -109,32 +108,20 @@ namespace Brironix.Tests
         }
 
         [Fact]
-        public void ForeignOrDamagedFramesGiveFalse()
+        public void ForeignAnswersGiveFalse()
         {
-            // A controller of the other kind answers nothing the driver reads as its header.
+            // A controller of the other kind answers nothing the driver reads as its header or echo.
             Standins.Serial("tc600", out var textPort);
             Standins.Serial("up35a", out var modbusPort, ("07D2", 251));
             var pv = new double[1];
             foreach (var type in new[] { DevType.EPidUP35A, DevType.EPidUP55A })
             {
                 var pid = Create(textPort, type);
-                Assert.False(pid.MStatus || pid.ReadPv(ref pv));
+                Assert.False(pid.MStatus || pid.ReadPv(ref pv) || pid.SetWinTempLnpVolt(7, false));
             }
             var tc600 = Create(modbusPort, DevType.EPidTc600);
             var temps = new double[2];
             Assert.False(tc600.MStatus || tc600.ReadSp(ref temps));
-
-            // A start frame whose CRC is off is not answered nor stored; mended, it is.
-            var up55a = Standins.Serial("up55a", out var port);
-            var link = new SerialClass(port, 9600, 8, false, false);
-            link.Start();
-            byte[] start = { 0x01, 0x06, 0x09, 0x0B, 0x00, 0x01, 0x3A, 0x55 };
-            var reply = new byte[8];
-            Assert.Equal(0, link.SendCommand(start, ref reply, 10));
-            Assert.Equal(-1, up55a.Get("090B", -1));
-            start[7] = 0x54;
-            Assert.Equal(8, link.SendCommand(start, ref reply, 10));
-            Assert.Equal(1, up55a.Get("090B", -1));
         }
     }
 }

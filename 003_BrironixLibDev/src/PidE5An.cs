@@ -597,7 +597,7 @@ namespace Brironix.LibDev
             // 0.30, so 130, sent as the decimal text 00000130, not as hex.
             int i_timeH = (int)(times / 60d);
             times = Math.Round((times - i_timeH * 60) / 100, 2);
-            int i_times = (int)((i_timeH + times) * _hundredFactor);
+            int i_times = (int)Math.Round((i_timeH + times) * _hundredFactor);
             // Address 22 + 4 * segmentId, placed at offset 12 as four hex digits: segment 0 uses
             // 0016.
             UInt32 uAddress = (UInt32)(22 + segmentId * 4);

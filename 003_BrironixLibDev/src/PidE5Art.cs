@@ -778,11 +778,10 @@ namespace Brironix.LibDev
 
             int iMinutes = (int)(times / 60);
             // Example: 360 gives iMinutes 6 and remainder 0, so pidtimes is 600 (00000258). The
-            // remainder is divided by 100 and rounded to one decimal, so its last digit is lost:
-            // 25 becomes 0.25, then 0.2, which adds 20.
-            times = Math.Round((double)(times - iMinutes * 60) / 100, 1);
+            // remainder is divided by 100 and rounded to two decimals: 75 gives 1 and 0.15, so 115.
+            times = Math.Round((double)(times - iMinutes * 60) / 100, 2);
 
-            int pidtimes = (int)((iMinutes + times) * _hundredFactor);
+            int pidtimes = (int)Math.Round((iMinutes + times) * _hundredFactor);
 
             // The time for segment n sits at 1026 + n*1024, two above its temperature address.
             uint iSegment = (uint)(1026 + segmentId * 1024);

@@ -202,10 +202,10 @@ namespace Brironix.LibDev
                 string strResult = Encoding.ASCII.GetString(temp, 0, 4);
                 try
                 {
-                    // Uses integer arithmetic, (val / 100) * 60 + val % 60; for val 45 this gives
-                    // 0 * 60 + 45 = 45 minutes.
+                    // Uses integer arithmetic, (val / 100) * 60 + val % 100; for val 130 this gives
+                    // 1 * 60 + 30 = 90 minutes.
                     val = Int16.Parse(strResult, System.Globalization.NumberStyles.AllowHexSpecifier);
-                    passTimes = ((val / 100) * 60 + val % 60);  //已经运行时间
+                    passTimes = ((val / 100) * 60 + val % 100);  //已经运行时间
                     if (mPidSendData != null && mPidSendData.sendTimes.Count > 0)
                     {
                         // Adds the configured minutes of the earlier segments. With sigment 2 and

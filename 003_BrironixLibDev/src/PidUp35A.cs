@@ -736,7 +736,6 @@ namespace Brironix.LibDev
                         MStatus = false;
                     }
                 }
-                MStatus = ret >= 0;
             }
             else
                 MStatus = false;
@@ -932,7 +931,7 @@ namespace Brironix.LibDev
             return result;
         }
         /// <summary>
-        /// sig indexes mSendVol directly and must be at least 1. A temperature band matches when
+        /// sig indexes mSendVol directly, 1 ≤ sig &lt; its count. A temperature band matches when
         /// minTemperature &lt; sv ≤ maxTemperature. With a zero recorded ratio, the first band
         /// match whose own ratio limits are both zero wins; otherwise the first band match with
         /// minRadio &lt; ratio ≤ maxRadio wins.
@@ -940,7 +939,7 @@ namespace Brironix.LibDev
         MapVoltage GetWinTempLnpSendVol(int sig, double sv)
         {
             MapVoltage curVol = null;
-            if (sig <= 0 || sig > mSendVol.Count)
+            if (sig <= 0 || sig >= mSendVol.Count)
             {
                 return curVol;
             }
