@@ -1,5 +1,4 @@
-using System.Net;
-using System.Net.Sockets;
+using System.Linq;
 using Brironix.LibDev;
 using Xunit;
 
@@ -19,19 +18,29 @@ namespace Brironix.Tests
             var serial = Standins.Create(DevType.EPidUP35A, port);
             Assert.IsType<PidUp35A>(serial);
             Assert.True(serial.MStatus);
+        }
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var network = DevObj.Create(new DevConfigParam
-            {
-                DeviceType = DevType.EPidUP35A,
-                ProtocolType = DevProtocolType.ENetWorkType,
-                IpAddr = "127.0.0.1",
-                Port = ((IPEndPoint)listener.LocalEndpoint).Port
-            });
-            Assert.IsType<PidUp35A>(network);
-            Assert.NotNull(listener.AcceptTcpClient());
-            listener.Stop();
+        [Fact]
+        public void ByteAndCharControllersTalkOverTcp()
+        {
+            var program = new PidPoint();
+            program.Add(10, 30);
+            program.Add(20, 40.5);
+            var up35a = Standins.Tcp("up35a", out var upPort, ("07D2", 251));
+            var up = (PidObj)Standins.Create(DevType.EPidUP35A, upPort);
+            var pv = new double[1];
+            Assert.True(up.MStatus && up.ReadPv(ref pv));
+            Assert.Equal(25.1, pv[0]);
+            Assert.True(up.Send(program));
+            Assert.Equal(new double[] { 300, 405, 10, 20 }, new[] { "200B", "200C", "219B", "219C" }.Select(name => up35a.Get(name, -1)));
+
+            var tc600 = Standins.Tcp("tc600", out var tcPort, ("SV", 25), ("PV", 37), ("SYST:Version", 1));
+            var tc = (PidObj)Standins.Create(DevType.EPidTc600, tcPort);
+            var temps = new double[2];
+            Assert.True(tc.MStatus && tc.ReadSp(ref temps));
+            Assert.Equal(new[] { 37.0, 25.0 }, temps);
+            Assert.True(tc.Send(program));
+            Assert.Equal(new[] { 30, 10, 40.5, 20 }, new[] { "LOOP:TEMP 1", "LOOP:TIME 1", "LOOP:TEMP 2", "LOOP:TIME 2" }.Select(name => tc600.Get(name, -1)));
         }
 
         [Fact]

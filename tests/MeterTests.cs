@@ -9,8 +9,7 @@ namespace Brironix.Tests
     public class MeterTests
     {
         /// <summary>
-        /// A meter over TCP, with its readings preset. The link connects while the device checks
-        /// it, and the check can lose that race; it is then built again, at most three times.
+        /// A meter over TCP, with its readings preset.
         /// </summary>
         private static VoltageObj Meter(DevType type, string device, out Standin standin, params double[] values)
         {
@@ -20,12 +19,7 @@ namespace Brironix.Tests
                 presets[i] = ("Value" + i, values[i]);
             }
             standin = Standins.Tcp(device, out var port, presets);
-            var param = new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ENetWorkType, IpAddr = "127.0.0.1", Port = port };
-            var meter = (VoltageObj)DevObj.Create(param);
-            for (int i = 0; i < 2 && !meter.MStatus; i++)
-            {
-                meter = (VoltageObj)DevObj.Create(param);
-            }
+            var meter = (VoltageObj)Standins.Create(type, port);
             Assert.True(meter.MStatus);
             return meter;
         }

@@ -38,6 +38,21 @@ namespace Brironix.Tests
             return DevObj.Create(new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ESerialType, comPort = port, baudRate = 9600, dataBits = 8 });
         }
 
+        /// <summary>
+        /// The same on a TCP port of 127.0.0.1. The link connects while the device checks it, and
+        /// the check can lose that race; the device is then built again, at most three times.
+        /// </summary>
+        public static DevObj Create(DevType type, int port)
+        {
+            var param = new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ENetWorkType, IpAddr = "127.0.0.1", Port = port };
+            var device = DevObj.Create(param);
+            for (int i = 0; i < 2 && !device.MStatus; i++)
+            {
+                device = DevObj.Create(param);
+            }
+            return device;
+        }
+
         private static Standin Preset(string device, (string name, double value)[] presets)
         {
             var standin = Standin.Create(device);

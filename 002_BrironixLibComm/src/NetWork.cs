@@ -8,6 +8,7 @@
  * false.
  */
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -75,16 +76,48 @@ namespace Brironix.LibComm
         }
 
         /// <summary>
-        /// The char and byte overloads always return 0 over TCP, rather than the base class's -1.
+        /// The char and byte overloads make the same exchange as the string one; the reply is
+        /// copied into recv, and the result is the count copied, 0 when nothing came.
         /// </summary>
         public override int SendCommand(char[] cmd, ref char[] recv, int wiatTimes)
         {
-            return 0;
+            byte[] reply = new byte[recv.Length];
+            int count = SendCommand(Encoding.ASCII.GetBytes(cmd), ref reply, wiatTimes);
+            return Encoding.ASCII.GetChars(reply, 0, count, recv, 0);
         }
 
         public override  int SendCommand(byte[] cmd, ref byte[] recv, int wiatTimes)
         {
+            if (_mClient != null && _mIsStart)
+            {
+                if (!_mClient.SocketSend(cmd, wiatTimes))
+                    return 0;
+
+                byte[] reply = null;
+                _mClient.SocketReceive(ref reply, 5);
+                if (reply == null)
+                    return 0;
+                int count = Math.Min(reply.Length, recv.Length);
+                Array.Copy(reply, recv, count);
+                return count;
+            }
             return 0;
+        }
+
+        /// <summary>
+        /// Copies the bytes that have arrived into data, at most its length, and reports false
+        /// only when the link is not started or the read fails.
+        /// </summary>
+        public override bool ReadData(ref byte[] data)
+        {
+            if (_mClient == null || !_mIsStart)
+                return false;
+            byte[] arrived = null;
+            _mClient.SocketReceive(ref arrived, 5);
+            if (arrived == null)
+                return false;
+            Array.Copy(arrived, data, Math.Min(arrived.Length, data.Length));
+            return true;
         }
     }
 
@@ -174,6 +207,15 @@ namespace Brironix.LibComm
         /// <returns></returns>
         public bool SocketReceive(ref string readBuffer,int waitTimes)
         {
+            byte[] bytes = null;
+            bool ret = SocketReceive(ref bytes, waitTimes);
+            if (bytes != null)
+                readBuffer = Encoding.ASCII.GetString(bytes);
+            return ret;
+        }
+
+        public bool SocketReceive(ref byte[] readBuffer,int waitTimes)
+        {
             try
             {
                 // A missing socket is recreated, but the connect is asynchronous, so the read
@@ -210,10 +252,10 @@ namespace Brironix.LibComm
         /// </summary>
         /// <param name="recv"></param>
         /// <returns></returns>
-        private bool Read(ref string recv,int waitTimes)
+        private bool Read(ref byte[] recv,int waitTimes)
         {
             var readMessage = new byte[1024];
-            string readBuffer = string.Empty;;
+            var readBuffer = new MemoryStream();
             try
             {
                 int i = 0;
@@ -227,8 +269,7 @@ namespace Brironix.LibComm
                         int readcount = theSocket.Receive(readMessage, readMessage.Length, SocketFlags.None);
                         if (readcount > 0)
                         {
-                            // Each chunk is decoded as ASCII on its own.
-                            readBuffer += Encoding.ASCII.GetString(readMessage, 0, readcount);
+                            readBuffer.Write(readMessage, 0, readcount);
                         }
                     }
 
@@ -242,9 +283,9 @@ namespace Brironix.LibComm
                 return false;
             }
             //获取正确信息
-            recv = readBuffer;
-            // An empty result counts as failure, though recv is still set to the empty string.
-            if (recv == "")
+            recv = readBuffer.ToArray();
+            // An empty result counts as failure, though recv is still set to the empty array.
+            if (recv.Length == 0)
             {
                 return false;
             }//读取到数据不能为空
@@ -258,6 +299,11 @@ namespace Brironix.LibComm
         /// </summary>
         /// <param name="sendMessage"></param>
         public bool SocketSend(string sendMessage, int waitTimes)
+        {
+            return SocketSend(Encoding.ASCII.GetBytes(sendMessage), waitTimes);
+        }
+
+        public bool SocketSend(byte[] sendMessage, int waitTimes)
         {
             // CheckSocketState may only start a connect and return true, leaving SendData's write
             // polling to wait for it.
@@ -413,22 +459,20 @@ namespace Brironix.LibComm
         /// <param name="cmd">发送指令</param>
         /// <param name="waitTimes">允许失败的次数</param>
         /// <returns></returns>
-        private bool SendData(string cmd,int waitTimes)
+        private bool SendData(byte[] cmd,int waitTimes)
         {
             int usend = 0;
             int tryCnt = 0;
             try
             {
-                // Runs at least once even when waitTimes is 0 or less, and the string is encoded
-                // as ASCII again each round.
+                // Runs at least once even when waitTimes is 0 or less.
                 do
                 {
-                    byte[] send_buffer = Encoding.ASCII.GetBytes(cmd);
                     // Each round polls writability for 10 microseconds, sending when possible and
                     // otherwise sleeping 10 ms; the loop stops once a send moves at least one byte
                     // or waitTimes rounds have passed.
                     if (theSocket.Poll(10, SelectMode.SelectWrite))
-                        usend = theSocket.Send(send_buffer);
+                        usend = theSocket.Send(cmd);
                     else
                         Thread.Sleep(10);
                     tryCnt++;

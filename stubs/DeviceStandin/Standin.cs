@@ -138,22 +138,35 @@ namespace DeviceStandin
             File.Delete(linkPath);
             File.CreateSymbolicLink(linkPath, slave);
             Run(() => Serve(buf => Native.Read(fd, buf), reply => Native.write(fd, reply, (IntPtr)reply.Length)));
-            Run(() =>
-            {
-                while (true)
-                {
-                    var frame = _protocol.Unasked();
-                    if (frame != null)
-                    {
-                        Native.write(fd, frame, (IntPtr)frame.Length);
-                    }
-                    Thread.Sleep(20);
-                }
-            });
+            Run(() => Offer(frame => Native.write(fd, frame, (IntPtr)frame.Length), () => true));
         }
 
         /// <summary>
-        /// Listens on 127.0.0.1 and answers each connection in turn; returns the port.
+        /// Sends what the device offers unasked every 20 ms while the line is open.
+        /// </summary>
+        private void Offer(Action<byte[]> write, Func<bool> open)
+        {
+            while (open())
+            {
+                var frame = _protocol.Unasked();
+                try
+                {
+                    if (frame != null)
+                    {
+                        write(frame);
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                {
+                    return;
+                }
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Listens on 127.0.0.1 and answers each connection in turn, sending what the device
+        /// offers unasked on it too; returns the port.
         /// </summary>
         public int StartTcp(int port)
         {
@@ -168,6 +181,8 @@ namespace DeviceStandin
                     {
                         using (var stream = client.GetStream())
                         {
+                            bool open = true;
+                            Run(() => Offer(frame => stream.Write(frame, 0, frame.Length), () => open));
                             try
                             {
                                 Serve(buf => stream.Read(buf, 0, buf.Length), reply => stream.Write(reply, 0, reply.Length));
@@ -175,6 +190,7 @@ namespace DeviceStandin
                             catch (IOException)
                             {
                             }
+                            open = false;
                         }
                     });
                 }
