@@ -23,9 +23,7 @@ namespace Brironix.Tests
         [Fact]
         public void ByteAndCharControllersTalkOverTcp()
         {
-            var program = new PidPoint();
-            program.Add(10, 30);
-            program.Add(20, 40.5);
+            var program = Standins.Program(10, 30, 20, 40.5);
             var up35a = Standins.Tcp("up35a", out var upPort, ("07D2", 251));
             var up = (PidObj)Standins.Create(DevType.EPidUP35A, upPort);
             var pv = new double[1];
@@ -68,12 +66,9 @@ namespace Brironix.Tests
         [Fact]
         public void VirtualPidRampsTheSetPointOfASentProgram()
         {
-            var pid = (PidObj)Standins.Create(DevType.EVirtualPid, "virtual-pid");
+            var pid = Standins.Pid(DevType.EVirtualPid, "virtual-pid");
             Assert.True(pid.MStatus);
-            var program = new PidPoint();
-            program.Add(0, 20);
-            program.Add(60, 80);
-            Assert.True(pid.Send(program));
+            Assert.True(pid.Send(Standins.Program(0, 20, 60, 80)));
             var data = new double[6];
             pid.ReadSp(ref data);
             Assert.Equal(21, data[1]);

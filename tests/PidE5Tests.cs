@@ -12,18 +12,20 @@ namespace Brironix.Tests
     /// </summary>
     public class PidE5Tests
     {
-        private static PidObj Create(DevType type, string port)
+        /// <summary>
+        /// Uploads three segments and checks where they land, then that the upload ran the
+        /// program, and that Stop and Reset reach the device.
+        /// </summary>
+        private static void AssertUploadsStopsAndResets(Standin e5, PidObj pid, double[] segments, params string[] names)
         {
-            return (PidObj)Standins.Create(type, port);
-        }
-
-        private static PidPoint Program()
-        {
-            var program = new PidPoint();
-            program.Add(60, 25.5);
-            program.Add(600, 100);
-            program.Add(75, 50);
-            return program;
+            Assert.True(pid.Send(Standins.Program(60, 25.5, 600, 100, 75, 50)));
+            Assert.Equal(segments, names.Select(name => e5.Get(name, -1)));
+            Assert.Equal(0, e5.Get("op05", -1));
+            Assert.Equal(0, e5.Get("op01", -1));
+            pid.Stop();
+            Assert.Equal(1, e5.Get("op01", -1));
+            Assert.True(pid.Reset(10));
+            Assert.Equal(0, e5.Get("op06", -1));
         }
 
         private static void AssertReadsAndWrites(Standin e5, PidObj pid, string pidArea, string alarm)
@@ -47,7 +49,7 @@ namespace Brironix.Tests
         {
             var e5 = Standins.Serial("e5an", out var port, ("C00000", 251), ("C00002", 300), ("C00017", 0x1234), ("C00015", 2),
                 ("C50000", 150), ("C50001", 25), ("C50002", 8));
-            AssertReadsAndWrites(e5, Create(DevType.EPidE5An, port), "C5", "C40008");
+            AssertReadsAndWrites(e5, Standins.Pid(DevType.EPidE5An, port), "C5", "C40008");
         }
 
         [Fact]
@@ -55,25 +57,18 @@ namespace Brironix.Tests
         {
             var e5 = Standins.Serial("e5art", out var port, ("C00000", 251), ("C00002", 300), ("C6000B", 0x1234), ("C60009", 2),
                 ("CA0000", 150), ("CA0001", 25), ("CA0002", 8));
-            AssertReadsAndWrites(e5, Create(DevType.EPidE5Art, port), "CA", "C90002");
+            AssertReadsAndWrites(e5, Standins.Pid(DevType.EPidE5Art, port), "CA", "C90002");
         }
 
         [Fact]
         public void E5AnUploadsRunsAndSetsTheProgram()
         {
             var e5 = Standins.Serial("e5an", out var port);
-            var pid = Create(DevType.EPidE5An, port);
+            var pid = Standins.Pid(DevType.EPidE5An, port);
             pid.RunningTimes = 2;
-            Assert.True(pid.Send(Program()));
+            AssertUploadsStopsAndResets(e5, pid, new double[] { 255, 0x100, 1000, 0x1000, 500, 0x115 },
+                "DA0014", "DA0016", "DA0018", "DA001A", "DA001C", "DA001E");
             Assert.Equal(2, e5.Get("DA000B"));
-            Assert.Equal(new double[] { 255, 0x100, 1000, 0x1000, 500, 0x115 },
-                new[] { "DA0014", "DA0016", "DA0018", "DA001A", "DA001C", "DA001E" }.Select(name => e5.Get(name, -1)));
-            Assert.Equal(0, e5.Get("op05", -1));
-            Assert.Equal(0, e5.Get("op01", -1));
-            pid.Stop();
-            Assert.Equal(1, e5.Get("op01", -1));
-            Assert.True(pid.Reset(10));
-            Assert.Equal(0, e5.Get("op06", -1));
             int received = e5.Received.Count;
             Assert.True(pid.SetTimeUnit(TimeUintType.EMmss));
             Assert.Equal(received, e5.Received.Count);
@@ -87,16 +82,9 @@ namespace Brironix.Tests
         public void E5ArtUploadsRunsAndSetsTheProgram()
         {
             var e5 = Standins.Serial("e5art", out var port);
-            var pid = Create(DevType.EPidE5Art, port);
-            Assert.True(pid.Send(Program()));
-            Assert.Equal(new double[] { 255, 100, 1000, 1000, 500, 115 },
-                new[] { "DA0400", "DA0402", "DA0800", "DA0802", "DA0C00", "DA0C02" }.Select(name => e5.Get(name, -1)));
-            Assert.Equal(0, e5.Get("op05", -1));
-            Assert.Equal(0, e5.Get("op01", -1));
-            pid.Stop();
-            Assert.Equal(1, e5.Get("op01", -1));
-            Assert.True(pid.Reset(10));
-            Assert.Equal(0, e5.Get("op06", -1));
+            var pid = Standins.Pid(DevType.EPidE5Art, port);
+            AssertUploadsStopsAndResets(e5, pid, new double[] { 255, 100, 1000, 1000, 500, 115 },
+                "DA0400", "DA0402", "DA0800", "DA0802", "DA0C00", "DA0C02");
             e5.Memory.Clear();
             Assert.True(pid.SetTimeUnit(TimeUintType.EMmss));
             Assert.Equal(new double[] { 0, 1, 0 }, new[] { "op07", "CD0016", "op06" }.Select(name => e5.Get(name, -1)));
@@ -112,7 +100,7 @@ namespace Brironix.Tests
             foreach (var (device, type) in new[] { ("e5an", DevType.EPidE5An), ("e5art", DevType.EPidE5Art) })
             {
                 var e5 = Standins.Serial(device, out var port, ("end", 0x14), ("C00000", 251));
-                var pid = Create(type, port);
+                var pid = Standins.Pid(type, port);
                 var data = new double[1];
                 Assert.False(pid.MStatus);
                 Assert.False(pid.ReadPv(ref data));

@@ -9,17 +9,13 @@ namespace Brironix.Tests
         public void Tc600ReadsUploadsRunsAndTunes()
         {
             var tc600 = Standins.Serial("tc600", out var port, ("SV", 25), ("PV", 37), ("SYST:Version", 1));
-            var pid = (PidObj)Standins.Create(DevType.EPidTc600, port);
+            var pid = Standins.Pid(DevType.EPidTc600, port);
             Assert.True(pid.MStatus);
             var temps = new double[2];
             Assert.True(pid.ReadSp(ref temps));
             Assert.Equal(new[] { 37.0, 25.0 }, temps);
 
-            var program = new PidPoint();
-            program.Add(10, 30);
-            program.Add(20.7, 40.456);
-            program.Add(30, -5);
-            Assert.True(pid.Send(program));
+            Assert.True(pid.Send(Standins.Program(10, 30, 20.7, 40.456, 30, -5)));
             Assert.Equal(new[] { 30, 10, 40.46, 20, -5, 30 }, new[] { tc600.Get("LOOP:TEMP 1"), tc600.Get("LOOP:TIME 1"),
                 tc600.Get("LOOP:TEMP 2"), tc600.Get("LOOP:TIME 2"), tc600.Get("LOOP:TEMP 3"), tc600.Get("LOOP:TIME 3") });
             Assert.Equal(1, tc600.Get("CONT:START"));

@@ -6,21 +6,6 @@ namespace Brironix.Tests
 {
     public class PidUpTests
     {
-        private static PidObj Create(string port, DevType type)
-        {
-            return (PidObj)Standins.Create(type, port);
-        }
-
-        private static PidPoint Program(params double[] timeTemp)
-        {
-            var program = new PidPoint();
-            for (int i = 0; i < timeTemp.Length; i += 2)
-            {
-                program.Add(timeTemp[i], timeTemp[i + 1]);
-            }
-            return program;
-        }
-
         private static double[] Registers(DeviceStandin.Standin standin, params string[] names)
         {
             return System.Array.ConvertAll(names, name => standin.Get(name, -1));
@@ -30,7 +15,7 @@ namespace Brironix.Tests
         public void Up55AReadsPurgesUploadsAndRuns()
         {
             var up55a = Standins.Serial("up55a", out var port, ("07D2", 251), ("07D3", 300), ("0E1A", 123), ("07DF", 2));
-            var pid = Create(port, DevType.EPidUP55A);
+            var pid = Standins.Pid(DevType.EPidUP55A, port);
             Assert.True(pid.MStatus);
             var pv = new double[1];
             var sm = new double[1];
@@ -44,7 +29,7 @@ namespace Brironix.Tests
             Assert.True(pid.ClosePurge());
             Assert.Equal(0, up55a.Get("0E1B", -1));
 
-            Assert.True(pid.Send(Program(10, 30, 20, 40.5, 30, 55)));
+            Assert.True(pid.Send(Standins.Program(10, 30, 20, 40.5, 30, 55)));
             Assert.Equal(new double[] { 300, 405, 550, 10, 20, 30, 1 }, Registers(up55a, "200B", "200C", "200D", "219B", "219C", "219D", "090B"));
             pid.Stop();
             Assert.Equal(0, up55a.Get("090B", -1));
@@ -55,7 +40,7 @@ namespace Brironix.Tests
         public void Up35AReadsUploadsRunsAndDrivesThePump()
         {
             var up35a = Standins.Serial("up35a", out var port, ("07D2", 251), ("07D3", 300), ("0E1A", 123), ("07D4", 500), ("07D7", 9));
-            var pid = (PidUp35A)Create(port, DevType.EPidUP35A);
+            var pid = (PidUp35A)Standins.Pid(DevType.EPidUP35A, port);
             Assert.True(pid.MStatus);
             var pv = new double[1];
             var sm = new double[1];
@@ -66,7 +51,7 @@ namespace Brironix.Tests
             Assert.Equal(new[] { 25.1, 12.3, 50, 9 }, new[] { pv[0], sm[0], power[0], mode[0] });
             Assert.Equal(new[] { 25.1, 30, 9 }, new[] { sp[0], sp[1], sp[4] });
 
-            Assert.True(pid.Send(Program(10, 30, 20, 40.5, 30, 55)));
+            Assert.True(pid.Send(Standins.Program(10, 30, 20, 40.5, 30, 55)));
             Assert.Equal(new double[] { 300, 405, 550, 10, 20, 30, 1 }, Registers(up35a, "200B", "200C", "200D", "219B", "219C", "219D", "090B"));
             pid.Stop();
             Assert.Equal(0, up35a.Get("090B", -1));
@@ -99,8 +84,8 @@ namespace Brironix.Tests
             // The driver's worked example: segment 1 of times {10, 20, 30, 40} with 5 left on the
             // device leaves 5 + 30 + 40 = 75 of a total 100, so 25 have passed.
             Standins.Serial("up35a", out var port, ("07D2", 251), ("07D3", 300), ("07DF", 2), ("07E0", 5));
-            var pid = Create(port, DevType.EPidUP35A);
-            pid.AddSendData(Program(10, 30, 20, 40, 30, 50, 40, 60));
+            var pid = Standins.Pid(DevType.EPidUP35A, port);
+            pid.AddSendData(Standins.Program(10, 30, 20, 40, 30, 50, 40, 60));
             pid.PidSpendTotalTime = 100;
             var sp = new double[6];
             Assert.True(pid.ReadSp(ref sp));
@@ -116,10 +101,10 @@ namespace Brironix.Tests
             var pv = new double[1];
             foreach (var type in new[] { DevType.EPidUP35A, DevType.EPidUP55A })
             {
-                var pid = Create(textPort, type);
+                var pid = Standins.Pid(type, textPort);
                 Assert.False(pid.MStatus || pid.ReadPv(ref pv) || pid.SetWinTempLnpVolt(7, false));
             }
-            var tc600 = Create(modbusPort, DevType.EPidTc600);
+            var tc600 = Standins.Pid(DevType.EPidTc600, modbusPort);
             var temps = new double[2];
             Assert.False(tc600.MStatus || tc600.ReadSp(ref temps));
         }

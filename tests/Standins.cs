@@ -39,6 +39,27 @@ namespace Brironix.Tests
         }
 
         /// <summary>
+        /// A PID controller built the same way.
+        /// </summary>
+        public static PidObj Pid(DevType type, string port)
+        {
+            return (PidObj)Create(type, port);
+        }
+
+        /// <summary>
+        /// A program from pairs of segment time and temperature.
+        /// </summary>
+        public static PidPoint Program(params double[] timeTemp)
+        {
+            var program = new PidPoint();
+            for (int i = 0; i < timeTemp.Length; i += 2)
+            {
+                program.Add(timeTemp[i], timeTemp[i + 1]);
+            }
+            return program;
+        }
+
+        /// <summary>
         /// The same on a TCP port of 127.0.0.1. The link connects while the device checks it, and
         /// the check can lose that race; the device is then built again, at most three times.
         /// </summary>
