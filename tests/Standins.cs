@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Brironix.LibDev;
@@ -61,14 +62,17 @@ namespace Brironix.Tests
 
         /// <summary>
         /// The same on a TCP port of 127.0.0.1. The link connects while the device checks it, and
-        /// the check can lose that race; the device is then built again, at most three times.
+        /// the check can lose that race; the device is then built again after a short pause that
+        /// gives the connect time to finish, for about three seconds at most.
         /// </summary>
         public static DevObj Create(DevType type, int port)
         {
             var param = new DevConfigParam { DeviceType = type, ProtocolType = DevProtocolType.ENetWorkType, IpAddr = "127.0.0.1", Port = port };
+            var clock = Stopwatch.StartNew();
             var device = DevObj.Create(param);
-            for (int i = 0; i < 2 && !device.MStatus; i++)
+            while (!device.MStatus && clock.ElapsedMilliseconds < 3000)
             {
+                Thread.Sleep(250);
                 device = DevObj.Create(param);
             }
             return device;
