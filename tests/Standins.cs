@@ -61,9 +61,10 @@ namespace Brironix.Tests
         }
 
         /// <summary>
-        /// The same on a TCP port of 127.0.0.1. The link connects while the device checks it, and
-        /// the check can lose that race; the device is then built again after a short pause that
-        /// gives the connect time to finish, for about three seconds at most.
+        /// The device a caller builds through DevObj.Create on a TCP port of 127.0.0.1. The link
+        /// connects while the device checks it, and the check can lose that race; the device is then
+        /// built again after a short pause that gives the connect time to finish, for about three
+        /// seconds at most.
         /// </summary>
         public static DevObj Create(DevType type, int port)
         {

@@ -93,13 +93,7 @@ namespace Brironix.LibComm
                 if (!_mClient.SocketSend(cmd, wiatTimes))
                     return 0;
 
-                byte[] reply = null;
-                _mClient.SocketReceive(ref reply, 5);
-                if (reply == null)
-                    return 0;
-                int count = Math.Min(reply.Length, recv.Length);
-                Array.Copy(reply, recv, count);
-                return count;
+                return Math.Max(ReceiveInto(recv), 0);
             }
             return 0;
         }
@@ -112,12 +106,22 @@ namespace Brironix.LibComm
         {
             if (_mClient == null || !_mIsStart)
                 return false;
+            return ReceiveInto(data) >= 0;
+        }
+
+        /// <summary>
+        /// Collects what arrives over five poll rounds and copies what fits into buffer; the
+        /// result is the count copied, -1 when the read failed.
+        /// </summary>
+        private int ReceiveInto(byte[] buffer)
+        {
             byte[] arrived = null;
             _mClient.SocketReceive(ref arrived, 5);
             if (arrived == null)
-                return false;
-            Array.Copy(arrived, data, Math.Min(arrived.Length, data.Length));
-            return true;
+                return -1;
+            int count = Math.Min(arrived.Length, buffer.Length);
+            Array.Copy(arrived, buffer, count);
+            return count;
         }
     }
 
