@@ -1,6 +1,10 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Brironix.LibComm;
+using DeviceStandin;
 using Xunit;
 
 namespace Brironix.Tests
@@ -12,6 +16,8 @@ namespace Brironix.Tests
         {
             Standins.Serial("cht3542", out var port, ("Value0", 12.5));
             var link = new SerialClass(port, 9600, 8, false, false);
+            Assert.True(link.Start());
+            // Starting an open link opens it again.
             Assert.True(link.Start());
             var bytes = new byte[64];
             int count = link.SendCommand(Encoding.ASCII.GetBytes("*TRG\n"), ref bytes, 20);
@@ -28,6 +34,8 @@ namespace Brironix.Tests
             Assert.Equal("+1.250000E+01\n", Encoding.ASCII.GetString(bytes));
             Assert.True(link.Close());
             Assert.False(link.SendData("*TRG\n", 10));
+            Assert.True(link.Start());
+            Assert.Equal(8, link.SendCommand("*IDN?\n", ref text, 20));
         }
 
         [Fact]
@@ -45,6 +53,54 @@ namespace Brironix.Tests
             Assert.Equal(2, meter.Get("SAMPle:RATE"));
             Assert.True(link.Close());
             Assert.False(link.SendData("SAMPle:RATE 3\r\n", 10));
+            // Started again, the link connects a new socket.
+            Assert.True(link.Start());
+            Assert.Equal(15, link.SendCommand("FETC?\r\n", ref text, 10));
+        }
+
+        [Fact]
+        public void TcpLinkReachesADeviceThatComesUpLate()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var link = new NetWorkClass("127.0.0.1", port);
+            Assert.True(link.Start());
+            Thread.Sleep(200);
+            var bytes = new byte[3];
+            Assert.False(link.ReadData(ref bytes));
+            // A board that streams on its own: a read finds the link down and connects again, and
+            // a read after the connect has ended gets what the board sent.
+            var board = Standin.Create("voltageopa");
+            board.Memory["Stream"] = 1;
+            board.StartTcp(port);
+            var clock = Stopwatch.StartNew();
+            while (bytes[0] == 0 && clock.ElapsedMilliseconds < 3000)
+            {
+                link.ReadData(ref bytes);
+                Thread.Sleep(250);
+            }
+            Assert.Equal("1\r\n", Encoding.ASCII.GetString(bytes));
+        }
+
+        [Fact]
+        public void TcpSendToAPeerThatNeverReadsFailsOnceTheLineIsFull()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var link = new NetWorkClass("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Assert.True(link.Start());
+            using var peer = listener.AcceptSocket();
+            // 400 chunks are more than the socket and the peer can hold; each fits whole while the
+            // socket is writable.
+            var chunk = new string('x', 16384);
+            int sent = 0;
+            while (sent < 400 && link.SendData(chunk, 1))
+            {
+                sent++;
+            }
+            Assert.True(sent < 400);
         }
     }
 }

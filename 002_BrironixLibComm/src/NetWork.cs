@@ -327,11 +327,15 @@ namespace Brironix.LibComm
             _isconnectSuccess = false;
             try
             {
-                // Any exception from the shutdown sequence makes Close return false;
-                // _isconnectSuccess has already been cleared by then.
-                theSocket.Shutdown(SocketShutdown.Both);
-                theSocket.Disconnect(true);
+                // A socket that never connected refuses the shutdown, so it is only closed; the
+                // next send builds and connects a new one.
+                if (theSocket.Connected)
+                {
+                    theSocket.Shutdown(SocketShutdown.Both);
+                    theSocket.Disconnect(true);
+                }
                 theSocket.Close();
+                theSocket = null;
             }
             catch
             {
@@ -345,13 +349,20 @@ namespace Brironix.LibComm
         #region 重新连接
         /// <summary>
         /// Tears down the current socket and builds a fresh one with a new asynchronous connect;
-        /// unlike Close, its exceptions propagate to the caller, where SocketReceive catches
-        /// SocketException.
+        /// unlike Close, it passes over only a refused shutdown, and its other exceptions propagate
+        /// to the caller, where SocketReceive catches SocketException.
         /// </summary>
         private bool Reconnect()
         {
-            theSocket.Shutdown(SocketShutdown.Both);
-            theSocket.Disconnect(true);
+            try
+            {
+                theSocket.Shutdown(SocketShutdown.Both);
+                theSocket.Disconnect(true);
+            }
+            catch (SocketException)
+            {
+                // A socket that never connected refuses both; it is closed and rebuilt all the same.
+            }
             _isconnectSuccess = false;
             theSocket.Close();
             return SocketCreateConnect();
@@ -488,10 +499,8 @@ namespace Brironix.LibComm
                 return false;
             }
 
-            // True unless a SocketException occurs, so running out of rounds without sending still
-            // returns true; for example, waitTimes 3 on a socket that never becomes writable ends
-            // after about 30 ms with true.
-            return true;
+            // False when the rounds run out before the socket becomes writable, as nothing was sent.
+            return usend > 0;
         }
     }
 }

@@ -126,7 +126,6 @@ namespace Brironix.LibComm
             {
                 _mSserialPort.Close();
                 _mSserialPort.Dispose();
-                _mSserialPort = null;
             }
             // Any exception from Open returns false and leaves _mIsStart false.
             try
@@ -145,8 +144,8 @@ namespace Brironix.LibComm
         }
 
         /// <summary>
-        /// Disposes the port and clears the field, so later reads and sends fail through their null
-        /// checks; with no port it still returns true.
+        /// Closes the port, so later reads and sends fail until Start opens it again; with no port
+        /// it still returns true.
         /// </summary>
         public override bool Close()
         {
@@ -154,7 +153,6 @@ namespace Brironix.LibComm
             {
                 _mSserialPort.Close();
                 _mSserialPort.Dispose();
-                _mSserialPort = null;
 
                 _mIsStart = false;
             }
