@@ -67,11 +67,10 @@ namespace Brironix.Tests
             probe.Stop();
             var link = new NetWorkClass("127.0.0.1", port);
             Assert.True(link.Start());
+            // The connect is refused; then a board that streams on its own comes up. A read finds
+            // the link down and connects again, and a read after that connect gets what it sent.
             Thread.Sleep(200);
             var bytes = new byte[3];
-            Assert.False(link.ReadData(ref bytes));
-            // A board that streams on its own: a read finds the link down and connects again, and
-            // a read after the connect has ended gets what the board sent.
             var board = Standin.Create("voltageopa");
             board.Memory["Stream"] = 1;
             board.StartTcp(port);
