@@ -24,10 +24,10 @@ namespace Brironix.Tests
             Assert.Equal("+1.250000E+01\n", Encoding.ASCII.GetString(bytes, 0, count));
             var chars = new char[64];
             count = link.SendCommand("*IDN?\n".ToCharArray(), ref chars, 20);
-            Assert.Equal("CHT3545\n", new string(chars, 0, count));
+            Assert.Equal("CHT3542\n", new string(chars, 0, count));
             string text = "";
             Assert.Equal(8, link.SendCommand("*IDN?\n", ref text, 20));
-            Assert.StartsWith("CHT3545\n\0", text);
+            Assert.StartsWith("CHT3542\n\0", text);
             Assert.True(link.SendData("*TRG\n", 10));
             bytes = new byte[14];
             Assert.True(link.ReadData(ref bytes));

@@ -163,14 +163,16 @@ namespace Brironix.Tests
         }
 
         [Fact]
-        public void VoltageOpaAveragesAFailedReadAsZeroAndCleansEchoes()
+        public void VoltageOpaAveragesOnlyTheAnsweredReadsAndCleansEchoes()
         {
             var board = Standins.Serial("voltageopa", out var port, ("Data", 1.2));
             var opa = new VoltageOpa(port, 9600, 8, new VoltageConfig());
             board.Memory["Mute"] = 1;
             var dt = new double[1];
             Assert.True(opa.Read(ref dt));
-            Assert.Equal(0.8, dt[0]);
+            Assert.Equal(1.2, dt[0]);
+            board.Memory["Mute"] = 3;
+            Assert.False(opa.Read(ref dt));
             Assert.Equal(12.345, opa.GetNumber("Data?\r\n12.345\r\n\0\0"));
             Assert.Equal(0, opa.GetNumber("Data?\r\n1.2.3\r\n"));
         }

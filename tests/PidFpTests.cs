@@ -45,6 +45,14 @@ namespace Brironix.Tests
             Assert.True(pid.ReadSp(ref status));
             // Segment 2 of 3, 45 minutes into it after 30 + 60, 5 left; it holds near its end.
             Assert.Equal(new double[] { 149.5, 150, 135, 5, 1, 2 }, status);
+            // Segment 1 rises from 25 to 150: running and not yet stable.
+            fp93.Memory["0124"] = 2;
+            Assert.True(pid.ReadSp(ref status));
+            Assert.Equal(0, status[4]);
+            // A refused PV read fails the status read, though the reads after it are answered.
+            fp93.Memory["code 0100"] = 1;
+            Assert.False(pid.ReadSp(ref status));
+            fp93.Memory.TryRemove("code 0100", out _);
             Assert.True(pid.WriteP(0, 12.5));
             Assert.Equal(125, fp93.Get("0400"));
             Assert.Equal(new[] { 12.5, 30, 6 }, new[] { pid.ReadP(0), pid.ReadI(0), pid.ReadD(0) });

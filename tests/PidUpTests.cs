@@ -106,7 +106,8 @@ namespace Brironix.Tests
             }
             var tc600 = Standins.Pid(DevType.EPidTc600, modbusPort);
             var temps = new double[2];
-            Assert.False(tc600.MStatus || tc600.ReadSp(ref temps));
+            var tables = new PidParam[8];
+            Assert.False(tc600.MStatus || tc600.ReadSp(ref temps) || tc600.ReadllPid(ref tables));
         }
     }
 }

@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Brironix.LibDev;
 using DeviceStandin;
@@ -12,6 +14,16 @@ namespace Brironix.Tests
     internal static class Standins
     {
         private static int _next;
+
+        /// <summary>
+        /// The tests run where a comma is the decimal separator, as many lab computers do; the
+        /// devices still write numbers with a point.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseCommaDecimals()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        }
 
         public static Standin Serial(string device, out string port, params (string name, double value)[] presets)
         {

@@ -5,6 +5,7 @@
  * the reply as a number.
  */
 using System;
+using System.Globalization;
 
 namespace Brironix.LibDev
 {
@@ -42,8 +43,8 @@ namespace Brironix.LibDev
         }
 
         /// <summary>
-        /// Presence depends only on whether the *IDN? reply contains "CHT3545". A null transport
-        /// gives false.
+        /// Presence depends only on whether the *IDN? reply contains the model family "CHT354", as
+        /// a 3542 or a 3545 answers. A null transport gives false.
         /// </summary>
         protected override bool CheckSerial()
         {
@@ -55,7 +56,7 @@ namespace Brironix.LibDev
                 {
                     mProtocolBase.SendCommand(wrStr, ref rdStr, 20);
                 }
-                var index = rdStr.IndexOf("CHT3545", StringComparison.Ordinal);
+                var index = rdStr.IndexOf("CHT354", StringComparison.Ordinal);
                 MStatus = index != -1;
             }
             else
@@ -81,7 +82,7 @@ namespace Brironix.LibDev
                 }
                 var index = rdStr.IndexOf("E", StringComparison.Ordinal);
                 MStatus = index != -1;
-                if (double.TryParse(rdStr, out var mRead))
+                if (double.TryParse(rdStr, CultureInfo.InvariantCulture, out var mRead))
                 {
                     dt[0] = mRead;
                     // A parsed value above 1e24 is treated as over range: dt[0] is set to 0 and

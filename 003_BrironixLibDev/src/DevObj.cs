@@ -41,7 +41,7 @@ namespace Brironix.LibDev
             }
             string com = param.comPort, ip = param.IpAddr;
             int baud = param.baudRate, bits = param.dataBits, port = param.Port;
-            PidConfig pid = new PidConfig { decadeFactor = 10 };
+            PidConfig pid = default;
             VoltageConfig vol = default;
             CurrentConfig cur = default;
             MasterConfig master = default;

@@ -5,6 +5,7 @@
  * lock on the instance.
  */
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -100,7 +101,7 @@ namespace Brironix.LibDev
                 }
 
                 var matchStr = match[0].Groups[0].Value;
-                if (double.TryParse(matchStr, out var mRead))
+                if (double.TryParse(matchStr, CultureInfo.InvariantCulture, out var mRead))
                 {
                     dt[0] = mRead;
                     // Values above 1e37 are treated as overflow: dt[0] becomes 0 and false is

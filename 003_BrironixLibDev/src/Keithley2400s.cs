@@ -5,6 +5,7 @@
  * number from the reply.
  */
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -106,7 +107,7 @@ namespace Brironix.LibDev
                 }
 
                 var matchStr = match[2].Groups[0].Value;
-                if (double.TryParse(matchStr, out var mRead))
+                if (double.TryParse(matchStr, CultureInfo.InvariantCulture, out var mRead))
                 {
                     dt[0] = mRead;
                     // A value above 1e37 is treated as overflow: dt[0] becomes 0 and false is

@@ -6,6 +6,7 @@
  * the first matched number that parses and is not an overflow.
  */
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -114,7 +115,7 @@ namespace Brironix.LibDev
                 foreach (var matchitem in match)
                 {
                     var matchStr = ((Match) matchitem).Groups[0].Value;
-                    if (double.TryParse(matchStr, out var mRead))
+                    if (double.TryParse(matchStr, CultureInfo.InvariantCulture, out var mRead))
                     {
                         dt[0] = mRead;
                         if (dt[0] > 1e37)

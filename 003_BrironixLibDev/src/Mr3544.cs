@@ -3,6 +3,7 @@
  * reply, and Read fetches one value into dt[0]. Both keep the outcome in MStatus and return it.
  */
 using System;
+using System.Globalization;
 
 namespace Brironix.LibDev
 {
@@ -86,7 +87,7 @@ namespace Brironix.LibDev
                 // A reply such as "1.234E-03" parses to 0.001234 and is stored in dt[0]. Values
                 // above 1e24 are rejected: dt[0] is reset to 0 and MStatus is false. A reply that
                 // does not parse leaves dt[0] unchanged and MStatus false.
-                if(double.TryParse(strBack,out outdt))
+                if(double.TryParse(strBack, CultureInfo.InvariantCulture, out outdt))
                 {
                     dt[0] = outdt;
                     if(dt[0] > 1e24)

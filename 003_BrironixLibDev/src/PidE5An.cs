@@ -287,7 +287,7 @@ namespace Brironix.LibDev
         /// Builds the full status record in data, which must hold at least six slots. The slots
         /// are: [0] actual temperature, [1] set temperature, [2] elapsed time, [3] remaining time,
         /// [4] the 1 or -1 from IsStanbyTemperture, and [5] the segment. Only the set-point read
-        /// and the actual read count toward the result, which is true if either succeeded.
+        /// and the actual read count toward the result, which is true only if both succeeded.
         /// </summary>
         public override bool ReadSp(ref double[] data)
         {
@@ -300,7 +300,7 @@ namespace Brironix.LibDev
 
             //read sp
             double[] t = new double[2];
-            bRet |= ReadPv(ref t);
+            bRet &= ReadPv(ref t);
 
             data[0] = t[0];
             double passTime = -1;

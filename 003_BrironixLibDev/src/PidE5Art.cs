@@ -211,10 +211,13 @@ namespace Brironix.LibDev
             byte[] result = new byte[25];
             // With no link, or a negative SendCommand result, the method returns false at once and
             // leaves passTimes and remainTimes at the caller's values.
-            if (mProtocolBase == null || mProtocolBase.SendCommand(readSigmentCmd, ref result, 20) < 0)
+            lock (this)
             {
-                MStatus = false;
-                return MStatus;
+                if (mProtocolBase == null || mProtocolBase.SendCommand(readSigmentCmd, ref result, 20) < 0)
+                {
+                    MStatus = false;
+                    return MStatus;
+                }
             }
               
 
@@ -335,9 +338,9 @@ namespace Brironix.LibDev
             data[1] = data[0];
 
             double[] dtemp = new double[2];
-            // With |= the result is true if either the set-point or the temperature read
+            // With &= the result is true only if both the set-point and the temperature read
             // succeeded. The time, segment and standby reads below never affect the return value.
-            bRet |= ReadPv(ref dtemp);
+            bRet &= ReadPv(ref dtemp);
 
             data[0] = dtemp[0];
 
@@ -903,7 +906,7 @@ namespace Brironix.LibDev
                 cmd[i + 22] = value[i];
             }
 
-            if (!WriteCmd(cmd, 100)) return true;
+            if (!WriteCmd(cmd, 100)) return false;
 
             // Reset and three-second pause, as in SetTimeUnit.
             bool bRet = Reset(10);

@@ -71,7 +71,7 @@ namespace Brironix.LibDev
             // Fills data[0] with the actual value first. data must have at least six slots,
             // because indexes 0 to 5 are written: 0 actual, 1 set value, 2 elapsed, 3 remaining, 4
             // stability flag, 5 current segment.
-            ReadPv(ref data);
+            bool read = ReadPv(ref data);
 
             if (mProtocolBase != null)
             {
@@ -124,6 +124,7 @@ namespace Brironix.LibDev
             {
                 MStatus = false;
             }
+            read &= MStatus;
 
             //温控器内第几段
             int iSigment = ReadSigment();
@@ -142,9 +143,9 @@ namespace Brironix.LibDev
             data[5] = ReadSigment();
             data[4] = IsStanbyTemperture((int)data[5], (int)data[3]);
 
-            // The returned MStatus is whatever the last exchange left (the second ReadSigment),
-            // not the status of the temperature reads.
-            return MStatus;
+            // The result is whether both temperature reads succeeded; the segment and time reads
+            // only leave their status in MStatus.
+            return read;
         }
 
         //读取剩余时长 分钟,当前已执行时长
@@ -336,9 +337,9 @@ namespace Brironix.LibDev
         //温控器 运行到第sigment 段 是否达到稳定状态，-1 表示当前还没有开始运行，0 表示没有稳定，1 表示已经稳定
         private int IsStanbyTemperture(int sigment, int remainTime)
         {
-            // Returns 1 only when the segment is a hold and the remaining time has dropped below a
-            // threshold; every other case returns -1, including segment 0 and a missing program.
-            // The method returns only 1 or -1.
+            // Returns 1 when the segment is a hold and the remaining time has dropped below a
+            // threshold, 0 for any other segment after the first, and -1 for segment 0, a failed
+            // segment read, a segment past the program or a missing program.
             if (sigment <= 0 || mPidSendData == null || sigment >= mPidSendData.sendTemps.Count)
             {
                 return -1;
@@ -363,7 +364,7 @@ namespace Brironix.LibDev
                 return 1;
             }
 
-            return -1;
+            return 0;
         }
 
         //读取过程值(给定值)PV
@@ -440,8 +441,9 @@ namespace Brironix.LibDev
                     mProtocolBase.SendCommand(cmdByte, ref respByte, 10);
                 }
 
-                // Returns true whenever a transport exists, without checking the reply or MStatus.
-                return true;
+                // True only when the controller acknowledges the write.
+                MStatus = respByte.Length > 6 && respByte[4] == 0x57 && respByte[5] == 0x30 && respByte[6] == 0x30;
+                return MStatus;
             }
 
             return false;
@@ -451,7 +453,7 @@ namespace Brironix.LibDev
         public override bool WriteI(int sig, double dI)
         {
             // Differs from WriteP only at byte 8 of the frame. It uses the same StructureCmd
-            // encoding and returns true without reading the reply.
+            // encoding and the same check of the reply.
             byte[] cmdByte = new byte[] {
                 0x02, 0x30, 0x31, 0x31, 0x57, 0x30, 0x34, 0x30, 0x31, 0x30,
                 0x2C, 0x30, 0x30, 0x30, 0x31, 0x03, 0x44, 0x35, 0x0D
@@ -468,7 +470,8 @@ namespace Brironix.LibDev
                     mProtocolBase.SendCommand(cmdByte, ref respByte, 10);
                 }
 
-                return true;
+                MStatus = respByte.Length > 6 && respByte[4] == 0x57 && respByte[5] == 0x30 && respByte[6] == 0x30;
+                return MStatus;
             }
 
             return false;
@@ -494,7 +497,8 @@ namespace Brironix.LibDev
                     mProtocolBase.SendCommand(cmdByte, ref respByte, 10);
                 }
 
-                return true;
+                MStatus = respByte.Length > 6 && respByte[4] == 0x57 && respByte[5] == 0x30 && respByte[6] == 0x30;
+                return MStatus;
             }
 
             return false;
@@ -683,14 +687,14 @@ namespace Brironix.LibDev
 
         protected override bool SendOnePoint()
         {
-            if (mPidSendData == null)
+            if (mPidSendData == null || mPidSendData.Count == 0)
             {
                 return false;
             }
 
             // Splits the loaded program into parallel temperature and time arrays, then hands them
-            // to Send, which writes the whole program at once. A null program returns false; an
-            // empty one throws IndexOutOfRangeException at temp[0].
+            // to Send, which writes the whole program at once. A null or empty program returns
+            // false.
             double[] temp = new double[mPidSendData.Count];
             double[] time = new double[mPidSendData.Count];
             for (int i = 0; i < mPidSendData.Count; ++i)
@@ -723,18 +727,21 @@ namespace Brironix.LibDev
             };
 
             // Order matters: the controller is stopped before anything is written. The initial
-            // temperature, repeat count and step count go out before the lock; the three fixed
-            // frames and every segment's temperature and time go out inside it; the run is started
-            // last.
+            // temperature, repeat count and step count go out under one lock; the three fixed
+            // frames and every segment's temperature and time go out under the next; the run is
+            // started last.
             StartOrStop(false);
 
-            // temp[0] is truncated to whole degrees, so 25.7 is written as 25, which WirteInitTemp
-            // sends as 250.
-            WirteInitTemp((int)temp[0]);
+            // temp[0] goes out in tenths of a degree, as the segment temperatures do, so 25.7 is
+            // sent as 257. These writes hold the lock too, one exchange at a time.
+            lock (this)
+            {
+                WirteInitTemp(temp[0]);
 
-            WirteProgramRepet();
+                WirteProgramRepet();
 
-            WirteProgramSteps(temp.Length);
+                WirteProgramSteps(temp.Length);
+            }
 
             if (mProtocolBase != null)
             {
@@ -867,15 +874,15 @@ namespace Brironix.LibDev
         }
 
         //设置 初始值
-        private void WirteInitTemp(int temperature)
+        private void WirteInitTemp(double temperature)
         {
             byte[] cmdByte = new byte[]{
                 0x02, 0x30, 0x31, 0x31, 0x57, 0x30, 0x38, 0x38, 0x34,
                 0x30, 0x2C, 0x30, 0x30, 0x30, 0x30, 0x03, 0x44, 0x45, 0x0D
             };
 
-            // Whole degrees times ten, so 25 becomes 250 and then "00FA".
-            string strTemp = (temperature * 10).ToString("X4");
+            // Tenths of a degree, so 25 becomes 250 and then "00FA".
+            string strTemp = ((int)(temperature * 10)).ToString("X4");
             byte[] tempByte = StringFormat.StringToByte(strTemp);
             for (int i = 0; i < tempByte.Length; ++i)
             {
@@ -897,8 +904,7 @@ namespace Brironix.LibDev
 
 
             byte[] respByte = new byte[128];
-            // Like the other program writes, this sends without taking the lock and ignores the
-            // reply.
+            // Like the other program writes, this ignores the reply; Send holds the lock.
             mProtocolBase.SendCommand(cmdByte, ref respByte, 10);
         }
 

@@ -59,8 +59,8 @@ namespace Brironix.LibDev
         public PidObj(string comPortName, int baudRate, int dataBits, PidConfig cfg)
             : base(comPortName, baudRate, dataBits, false, false)
         {
-            // Raw readings are divided by this factor. Values below 1 are floored to 10 here, but
-            // the network constructor copies cfg.decadeFactor without any floor.
+            // Raw readings are divided by this factor. Values below 1 are floored to 10 here and
+            // in the network constructor.
             decadeFactor = cfg.decadeFactor;
             if (decadeFactor < 1)
             {
@@ -79,6 +79,10 @@ namespace Brironix.LibDev
             : base(ip, port)
         {
             decadeFactor = cfg.decadeFactor;
+            if (decadeFactor < 1)
+            {
+                decadeFactor = 10;
+            }
             PidCfg = cfg;
         }
 

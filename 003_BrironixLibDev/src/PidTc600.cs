@@ -7,6 +7,7 @@
  * stores its outcome in the shared MStatus and also returns it.
  */
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Brironix.LibDev
@@ -15,8 +16,9 @@ namespace Brironix.LibDev
     {
         /// <summary>
         /// Held around each command exchange, and across whole sequences such as the three writes
-        /// in SendEx, so another thread's commands cannot fall between them. As a
-        /// System.Threading.Mutex it must be released by the thread that called WaitOne.
+        /// in SendEx or a gain table's selection and its reads or writes, so another thread's
+        /// commands cannot fall between them. As a System.Threading.Mutex it must be released by
+        /// the thread that called WaitOne, which may take it again while it holds it.
         /// </summary>
         private readonly System.Threading.Mutex _tc600Mutex = new System.Threading.Mutex();
 
@@ -68,7 +70,7 @@ namespace Brironix.LibDev
             {
                 string wordVal = strVal.Substring(0, index);
                 double ret = 0.0;
-                if (double.TryParse(wordVal, out ret))
+                if (double.TryParse(wordVal, CultureInfo.InvariantCulture, out ret))
                 {
                     data = ret;
                     return true;
@@ -100,13 +102,14 @@ namespace Brironix.LibDev
                 string strTemp = new string(tcharval);
                 // The reply has two comma-separated fields: the first goes to data[1] and the
                 // second to data[0]. So "25.00K,37.00K" gives data[1] = 25.00 and data[0] = 37.00,
-                // and data needs at least two slots.
+                // and data needs at least two slots. A reply cut short before the second field
+                // is a failed read.
                 string[] arrStr = strTemp.Split(',');
                 double ret = 0.0;
                 if (TryPrase(arrStr[0], out ret))
                 {
                     data[1] = ret;
-                    if (TryPrase(arrStr[1], out ret))
+                    if (arrStr.Length > 1 && TryPrase(arrStr[1], out ret))
                     {
                         data[0] = ret;
                         return true;
@@ -205,7 +208,7 @@ namespace Brironix.LibDev
 
             // 写温度
             string strcmd2 = "LOOP:TEMP ";
-            strcmd2 += temp.ToString("F2");
+            strcmd2 += temp.ToString("F2", CultureInfo.InvariantCulture);
             strcmd2 += "\r\n";
 
             // 写时间
@@ -269,10 +272,9 @@ namespace Brironix.LibDev
             if (mProtocolBase != null)
             {
                 char[] clVal = new char[16];
-                lock (this)
-                {
-                    mProtocolBase.SendCommand(cmd.ToArray(), ref clVal, 20);
-                }
+                _tc600Mutex.WaitOne();
+                mProtocolBase.SendCommand(cmd.ToArray(), ref clVal, 20);
+                _tc600Mutex.ReleaseMutex();
                 MStatus = true;
             }
             else
@@ -287,19 +289,19 @@ namespace Brironix.LibDev
             // The value is formatted to two decimals, so 1.234 is sent as "1.23". The sig argument
             // is not used; WritellPid selects the table with LOOP:TABL before calling these
             // writers.
-            string strcmd = "LOOP:PGAIN " + dP.ToString("F2") + "\r\n";
+            string strcmd = "LOOP:PGAIN " + dP.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
             MStatus = WriteParse(strcmd);
             return MStatus;
         }
         public override bool WriteI(int sig, double dI)
         {
-            string strcmd = "LOOP:IGAIN " + dI.ToString("F2") + "\r\n";
+            string strcmd = "LOOP:IGAIN " + dI.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
             MStatus = WriteParse(strcmd);
             return MStatus;
         }
         public override bool WriteD(int sig, double dD)
         {
-            string strcmd = "LOOP:DGAIN " + dD.ToString("F2") + "\r\n";
+            string strcmd = "LOOP:DGAIN " + dD.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
             MStatus = WriteParse(strcmd);
             return MStatus;
         }
@@ -319,11 +321,10 @@ namespace Brironix.LibDev
             if (mProtocolBase != null)
             {
                 string outCmd = "";
-                lock (this)
-                {
-                    mProtocolBase.SendCommand(cmd, ref outCmd, 20);
-                }
-                if (double.TryParse(outCmd, out ret))
+                _tc600Mutex.WaitOne();
+                mProtocolBase.SendCommand(cmd, ref outCmd, 20);
+                _tc600Mutex.ReleaseMutex();
+                if (double.TryParse(outCmd, CultureInfo.InvariantCulture, out ret))
                 {
                     MStatus = true;
                 }
@@ -367,12 +368,11 @@ namespace Brironix.LibDev
         {
             if(mProtocolBase != null)
             {
-                string strcmd = "LOOP:PIDT " + temp.ToString("F2") + "\r\n";
+                string strcmd = "LOOP:PIDT " + temp.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
                 char[] clVal = new char[16];
-                lock(this)
-                {
-                    mProtocolBase.SendCommand(strcmd.ToArray(), ref clVal, 20);
-                }
+                _tc600Mutex.WaitOne();
+                mProtocolBase.SendCommand(strcmd.ToArray(), ref clVal, 20);
+                _tc600Mutex.ReleaseMutex();
                 MStatus = true;
             }
             else
@@ -389,11 +389,10 @@ namespace Brironix.LibDev
             {
                 string strcmd = "LOOP:PIDT ?\r\n";
                 string outCmd = "";
-                lock(this)
-                {
-                    mProtocolBase.SendCommand(strcmd, ref outCmd, 20);
-                }
-                MStatus = double.TryParse(outCmd, out temp);
+                _tc600Mutex.WaitOne();
+                mProtocolBase.SendCommand(strcmd, ref outCmd, 20);
+                _tc600Mutex.ReleaseMutex();
+                MStatus = double.TryParse(outCmd, CultureInfo.InvariantCulture, out temp);
             }
             else
             {
@@ -413,22 +412,27 @@ namespace Brironix.LibDev
             {
                 string strcmd = "LOOP:TABL ";
                 string outCmd = "";
+                bool ret = true;
                 // Walks tables 1 to 8 and selects each one before reading its gains and
-                // temperature, so data must hold at least eight entries.
+                // temperature, so data must hold at least eight entries. One failed read makes
+                // the result false while the remaining tables are still read.
                 for (int i = 0; i < 8; ++i)
                 {
                     _tc600Mutex.WaitOne();
                     strcmd = "LOOP:TABL " + (i + 1) + "\r\n";
                     mProtocolBase.SendCommand(strcmd, ref outCmd, 20);
-                    _tc600Mutex.ReleaseMutex();
 
                     data[i].valueP = ReadP(0);
+                    ret &= MStatus;
                     data[i].valueI = ReadI(0);
+                    ret &= MStatus;
                     data[i].valueD = ReadD(0);
+                    ret &= MStatus;
                     data[i].pidTemperature = GetPidTemperature();
+                    ret &= MStatus;
+                    _tc600Mutex.ReleaseMutex();
                 }
-                // Set true after the loop whatever the individual reads left in MStatus.
-                MStatus = true;
+                MStatus = ret;
             }
             else
             {
@@ -455,12 +459,12 @@ namespace Brironix.LibDev
                     _tc600Mutex.WaitOne();
                     strcmd = "LOOP:TABL " + (i + 1) + "\r\n";
                     mProtocolBase.SendCommand(strcmd, ref outCmd, 20);
-                    _tc600Mutex.ReleaseMutex();
 
                     ret &= WriteP(0, data[i].valueP);
                     ret &= WriteI(0, data[i].valueI);
                     ret &= WriteD(0, data[i].valueD);
                     ret &= SetPidTemperature(data[i].pidTemperature);
+                    _tc600Mutex.ReleaseMutex();
                 }
                 MStatus = ret;
             }
@@ -488,7 +492,6 @@ namespace Brironix.LibDev
 
                 _tc600Mutex.WaitOne();
                 mProtocolBase.SendCommand(strcmd, ref outCmd, 20);
-                _tc600Mutex.ReleaseMutex();
 
                 // StartAutoTun(3, 60) sends "LOOP:TABL 3", then "LOOP:PIDT 60.00", then
                 // "CONT:ATPID ON". Stopping sends only the selection and "CONT:ATPID OFF". The
@@ -498,7 +501,7 @@ namespace Brironix.LibDev
                 if(isStart)
                 {
                     _tc600Mutex.WaitOne();
-                    string settemp = "LOOP:PIDT " + temperature.ToString("F2") + "\r\n";
+                    string settemp = "LOOP:PIDT " + temperature.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
                     mProtocolBase.SendCommand(settemp, ref outCmd, 20);
                     strPidCmd += " ON\r\n";
                     mProtocolBase.SendCommand(strPidCmd, ref outCmd, 20);
@@ -511,6 +514,8 @@ namespace Brironix.LibDev
                     mProtocolBase.SendCommand(strPidCmd, ref outCmd, 20);
                     _tc600Mutex.ReleaseMutex();
                 }
+                // Released only here, so no other table is selected before the tuning command.
+                _tc600Mutex.ReleaseMutex();
 
                 return true;
             }

@@ -128,10 +128,13 @@ namespace Brironix.LibDev
             byte[] response = new byte[25];
             // A negative SendCommand result counts as a failed exchange, and both output arguments
             // are left as the caller passed them.
-            if (mProtocolBase == null || mProtocolBase.SendCommand(cmd, ref response, 10) < 0)
+            lock (this)
             {
-                MStatus = false;
-                return MStatus;
+                if (mProtocolBase == null || mProtocolBase.SendCommand(cmd, ref response, 10) < 0)
+                {
+                    MStatus = false;
+                    return MStatus;
+                }
             }
             if (response.Length >= 7 && response[0] == 0x01 && response[1] == 0x03)
             {
@@ -236,9 +239,9 @@ namespace Brironix.LibDev
             // value overwrites data[0].
             data[1] = data[0];
             double[] pv = new double[2];
-            // ret is true if either the set-value read or the measured-value read succeeded;
+            // ret is true only if both the set-value read and the measured-value read succeeded;
             // segment, time and mode reads do not affect it.
-            ret |= ReadPv(ref pv);
+            ret &= ReadPv(ref pv);
             data[0] = pv[0];
 
             data[5] = ReadSigment();
@@ -263,7 +266,7 @@ namespace Brironix.LibDev
                     ret = ReadCmd(ref data, cmd, decadeFactor, 10);
                     data[1] = data[0];
                     pv = new double[2];
-                    ret |= ReadPv(ref pv);
+                    ret &= ReadPv(ref pv);
                     data[0] = pv[0];
 
                     data[5] = ReadSigment();
@@ -507,10 +510,10 @@ namespace Brironix.LibDev
         private bool WriteStartTemp(double dStartTemp)
         {
             byte[] cmd = new byte[] { 0x01, 0x06, 0x20, 0x0A, 0x00, 0x00, 0xF3, 0xC8 };
-            // The start temperature is multiplied by decadeFactor, truncated and sent as 16 bits,
-            // high byte first. The register bytes are rewritten with the same value the literal
-            // already holds.
-            ushort startTemperature = (ushort)(dStartTemp * decadeFactor);
+            // The start temperature is multiplied by decadeFactor, truncated and sent as its low 16
+            // bits, high byte first, as the segment writes do. The register bytes are rewritten
+            // with the same value the literal already holds.
+            ushort startTemperature = (ushort)(int)(dStartTemp * decadeFactor);
             int registerValue = 0x200A;
             cmd[2] = (byte)(registerValue >> 8);
             cmd[3] = (byte)registerValue;

@@ -128,10 +128,13 @@ namespace Brironix.LibDev
             // With no transport, or when SendCommand returns a negative value, the method returns
             // false and leaves both ref outputs untouched. ReadSp's initial -1 values therefore
             // survive.
-            if (mProtocolBase == null || mProtocolBase.SendCommand(cmdTime, ref response, 5) < 0)
+            lock (this)
             {
-                MStatus = false;
-                return MStatus;
+                if (mProtocolBase == null || mProtocolBase.SendCommand(cmdTime, ref response, 5) < 0)
+                {
+                    MStatus = false;
+                    return MStatus;
+                }
             }
 
             if (response.Length >= 7 && response[0] == 1 && response[1] == 3)
@@ -237,15 +240,15 @@ namespace Brironix.LibDev
         {
             // data needs at least six slots. On return they hold: [0] present value, [1] setpoint,
             // [2] elapsed time, [3] remaining time, [4] stable flag (1 or -1) and [5] segment
-            // index. The return value ORs the setpoint and present-value reads, so it is true if
-            // either succeeded. The segment and time reads never affect it.
+            // index. The return value ANDs the setpoint and present-value reads, so it is true only
+            // if both succeeded. The segment and time reads never affect it.
             byte[] cmd = {0x01, 0x03, 0x07, 0xd3, 0x00, 0x01, 0x74, 0x87};
             bool read = ReadCmd(ref data, cmd, decadeFactor, 5);
             // The setpoint is first read into data[0]. It must be copied to data[1] before the
             // present-value read overwrites data[0].
             data[1] = data[0];
             double[] pv = new double[2];
-            read |= ReadPv(ref pv);
+            read &= ReadPv(ref pv);
             data[0] = pv[0];
             data[5] = ReadSigment();
 
@@ -467,9 +470,10 @@ namespace Brironix.LibDev
         {
             byte[] cmd = {0x01, 0x06, 0x20, 0x0a, 0x00, 0x00, 0xf3, 0xc8};
 
-            // The start temperature is scaled by decadeFactor and sent as one 16-bit word. The
+            // The start temperature is scaled by decadeFactor, truncated toward zero and sent as
+            // the low 16 bits, as the segment writes do, so -5.0 goes out as 0xFF 0xCE. The
             // computed register 0x2009 + 1 = 0x200A matches the template's bytes 2–3.
-            ushort n = (ushort) (dStartTemp * decadeFactor);
+            ushort n = (ushort) (int) (dStartTemp * decadeFactor);
 
             int reg = 0x2009 + 1;
             cmd[2] = (byte) ((ushort) reg >> 8);

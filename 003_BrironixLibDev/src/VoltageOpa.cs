@@ -5,6 +5,7 @@
  * raw values from byte frames, scale them by 3/4096 and multiply by _powCorrect.
  */
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Brironix.LibDev
@@ -95,7 +96,7 @@ namespace Brironix.LibDev
                 {
                     //判断是否为空
                     if (str != string.Empty)
-                        num = double.Parse(str);
+                        num = double.Parse(str, CultureInfo.InvariantCulture);
                 }
             }
 
@@ -104,20 +105,28 @@ namespace Brironix.LibDev
 
         public override bool Read(ref double[] dt)
         {
-            // Averages three ReadData results and rounds to three decimals. A failed read adds 0,
-            // so the readings 1.2, 1.2 and 0 give 0.8. It always returns true, and MStatus
-            // reflects only the third read.
+            // Averages the answered ones of three ReadData results and rounds to three decimals, so
+            // the readings 1.2, 1.2 and a failed one give 1.2. With none answered dt is left as it
+            // was and false is returned.
             double dRsultada = 0;
             int nNum = 3;
+            int nRead = 0;
             for (int i = 0; i < nNum; i++)
             {
                 double dRsultadaTemp = ReadData();
-                dRsultada += dRsultadaTemp;
+                if (MStatus)
+                {
+                    dRsultada += dRsultadaTemp;
+                    nRead++;
+                }
             }
 
-
-            dt[0] = Math.Round(dRsultada / nNum, 3);
-            return true;
+            MStatus = nRead > 0;
+            if (MStatus)
+            {
+                dt[0] = Math.Round(dRsultada / nRead, 3);
+            }
+            return MStatus;
         }
 
         private double ReadData()

@@ -6,8 +6,9 @@
  * frame's address characters, R, the answer code, a comma and the register's value as four hex
  * characters; a write stores the value and answers STX, the address characters, W and the answer
  * code; each answer ends with ETX, its sum and CR. Registers are named by their four characters.
- * The answer code is the value named "code" (0 unless preset); a write with another code is not
- * stored. A frame whose sum is wrong is dropped unanswered.
+ * The answer code is the value named "code" and the register, e.g. "code 0100", else the one named
+ * "code" (0 unless preset); a write with another code is not stored. A frame whose sum is wrong is
+ * dropped unanswered.
  */
 using System.Collections.Generic;
 using System.Text;
@@ -40,7 +41,7 @@ namespace DeviceStandin
                 return length;
             }
             string register = frame.Substring(5, 4);
-            int code = (int)Device.Get("code");
+            int code = (int)Device.Get("code " + register, Device.Get("code"));
             string answer = "\u0002" + frame.Substring(1, 4) + code.ToString("X2");
             if (write)
             {

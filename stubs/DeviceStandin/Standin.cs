@@ -75,7 +75,7 @@ namespace DeviceStandin
                 case "voltageopa":
                     return new Standin(new VoltageBoard());
                 case "cht3542":
-                    return new Standin(new Meter("CHT3545"));
+                    return new Standin(new Meter("CHT3542"));
                 case "mr3544":
                     return new Standin(new Meter("RM354"));
                 case "keysightb2910":
