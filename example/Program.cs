@@ -20,7 +20,7 @@ namespace Example
             }
             string port = args[0];
             double[] temps = { 25, 100, 150 };
-            double[] times = { 10, 30, 20 };
+            double[] times = { 10, 100, 100 };
 
             var sdk = new LibCaldetroSdk(port, 9600);
             Console.WriteLine($"LibCaldetroSdk: SM {sdk.ReadSm()}, PV {sdk.ReadPv()}, SP {sdk.ReadSp()}");

@@ -11,9 +11,9 @@ namespace Brironix.Tests
     /// </summary>
     public class FacadeTests
     {
-        // A program of three segments: start at 25, then 100 within 30 and 150 within 20.
+        // A program of three segments: start at 25, then 100 within 100 and 150 within 100.
         private static readonly double[] Temps = { 25, 100, 150 };
-        private static readonly double[] Times = { 10, 30, 20 };
+        private static readonly double[] Times = { 10, 100, 100 };
 
         private static void AssertProgramUploaded(DeviceStandin.Standin up35a)
         {
@@ -141,6 +141,9 @@ namespace Brironix.Tests
             Assert.False(sdk.Send(new double[] { 25, 501 }, new double[] { 10, 100 }));
             Assert.False(sdk.Send(new double[] { 25, -201 }, new double[] { 10, 100 }));
             Assert.False(sdk.Send(new double[] { 25, 125 }, new double[] { 10, 1 }));
+            // A later segment's rate is scaled by 60 as the first one's is: 1.25 a unit is 75.
+            Assert.False(sdk.Send(new double[] { 25, 100 }, new double[] { 10, 60 }));
+            Assert.False(welvi.Send(new double[] { 25, 100 }, new double[] { 10, 60 }));
             Assert.False(welvi.Send(new double[] { 25, 701 }, new double[] { 10, 100 }));
             Assert.False(welvi.Send(new double[] { 25, 125 }, new double[] { 10, 2 }));
             Assert.False(welvi.Send(new double[] { 125, 25 }, new double[] { 10, 3 }));

@@ -204,10 +204,10 @@ namespace LibCaldetro
                 }
                 else
                 {
-                    // For example, going from 100 to 200 with time 5 gives 20, which lies inside
-                    // the -24 to 60 range. A zero time with different temperatures gives an
-                    // infinite rate, which is rejected.
-                    dSigmentRate = (dEndTemp - arrTemp[i - 1]) / dNeedTime;
+                    // Scaled by 60 as the first step's rate is. For example, going from 100 to 200
+                    // with time 300 gives 20, which lies inside the -24 to 60 range. A zero time
+                    // with different temperatures gives an infinite rate, which is rejected.
+                    dSigmentRate = (dEndTemp - arrTemp[i - 1]) / dNeedTime * 60;
                     dStart = arrTemp[i - 1];
                     dSectionRate = dSigmentRate;
                 }

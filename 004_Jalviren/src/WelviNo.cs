@@ -189,10 +189,10 @@ namespace Jalviren
                 }
                 else
                 {
-                    // For example, going from 25 to 125 over 2 gives 50, which is above 0.83 × 60
-                    // = 49.8, so the profile is rejected; over 3 the rate is about 33.3 and the
-                    // profile passes.
-                    deltaT = (nowTemp - arrTemp[i - 1]) / passSecs;
+                    // Scaled by 60 as the first point's rate is. For example, going from 25 to 125
+                    // over 150 gives 40, within 0.83 × 60 = 49.8, so the profile passes; over 100
+                    // the rate is 60 and the profile is rejected.
+                    deltaT = (nowTemp - arrTemp[i - 1]) / passSecs * 60.0;
                     befTemp = arrTemp[i - 1];
                     befFilter = deltaT;
                 }
