@@ -88,9 +88,16 @@ namespace Brironix.Tests
             {
                 using var peer = listener.AcceptSocket();
                 var line = new byte[64];
-                while (peer.Receive(line) > 0)
+                try
                 {
-                    peer.Send(Encoding.ASCII.GetBytes("25.00K\r\n"));
+                    while (peer.Receive(line) > 0)
+                    {
+                        peer.Send(Encoding.ASCII.GetBytes("25.00K\r\n"));
+                    }
+                }
+                catch (SocketException)
+                {
+                    // The library's socket is dropped with the test and may reset the line.
                 }
             }) { IsBackground = true }.Start();
             var pid = (PidObj)DevObj.Create(new DevConfigParam { DeviceType = DevType.EPidTc600, ProtocolType = DevProtocolType.ENetWorkType, IpAddr = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port });
