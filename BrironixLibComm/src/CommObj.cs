@@ -3,7 +3,6 @@
  * and SendData and to failure (false or -1) for reads and commands, so a subclass overrides only
  * what its link supports.
  */
-using System.IO.Ports;
 using System.Linq;
 
 namespace Brironix.LibComm
@@ -32,7 +31,7 @@ namespace Brironix.LibComm
             return false;
         }
 
-        public virtual bool SendData(string cmd, int wiatTimes)
+        public virtual bool SendData(string cmd, int waitTimes)
         {
             return true;
         }

@@ -50,10 +50,10 @@ namespace Brironix.LibComm
             return _mClient.Close();
         }
 
-        public override bool SendData(string cmd, int wiatTimes)
+        public override bool SendData(string cmd, int waitTimes)
         {
             if (_mClient != null && _mIsStart)
-                return _mClient.SocketSend(cmd, wiatTimes);
+                return _mClient.SocketSend(cmd, waitTimes);
             return false;
         }
 
@@ -79,18 +79,18 @@ namespace Brironix.LibComm
         /// The char and byte overloads make the same exchange as the string one; the reply is
         /// copied into recv, and the result is the count copied, 0 when nothing came.
         /// </summary>
-        public override int SendCommand(char[] cmd, ref char[] recv, int wiatTimes)
+        public override int SendCommand(char[] cmd, ref char[] recv, int waitTimes)
         {
             byte[] reply = new byte[recv.Length];
-            int count = SendCommand(Encoding.ASCII.GetBytes(cmd), ref reply, wiatTimes);
+            int count = SendCommand(Encoding.ASCII.GetBytes(cmd), ref reply, waitTimes);
             return Encoding.ASCII.GetChars(reply, 0, count, recv, 0);
         }
 
-        public override  int SendCommand(byte[] cmd, ref byte[] recv, int wiatTimes)
+        public override  int SendCommand(byte[] cmd, ref byte[] recv, int waitTimes)
         {
             if (_mClient != null && _mIsStart)
             {
-                if (!_mClient.SocketSend(cmd, wiatTimes))
+                if (!_mClient.SocketSend(cmd, waitTimes))
                     return 0;
 
                 return Math.Max(ReceiveInto(recv), 0);
@@ -391,7 +391,7 @@ namespace Brironix.LibComm
             {
                 // A failed send counts as connected only for this one native error code; any other
                 // code reports the link as down.
-                connectState = e.NativeErrorCode.Equals(10035);
+                connectState = e.NativeErrorCode.Equals((int)SocketError.WouldBlock);
             }
             finally
             {

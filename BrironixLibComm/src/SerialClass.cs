@@ -34,21 +34,21 @@ namespace Brironix.LibComm
 
         public delegate void SerialPortDataReceiveEventArgs(object sender, SerialDataReceivedEventArgs e, byte[] bits);
 
-        private SerialPort _mSserialPort;
+        private SerialPort _mSerialPort;
         #endregion
 
         #region 属性
 
         public string PortName
         {
-            get => _mSserialPort.PortName;
-            set => _mSserialPort.PortName = value;
+            get => _mSerialPort.PortName;
+            set => _mSerialPort.PortName = value;
         }
 
         public int BaudRate
         {
-            get => _mSserialPort.BaudRate;
-            set => _mSserialPort.BaudRate = value;
+            get => _mSerialPort.BaudRate;
+            set => _mSerialPort.BaudRate = value;
         }
         #endregion
 
@@ -59,7 +59,7 @@ namespace Brironix.LibComm
         public SerialClass(string name, int baudRate, int databits, bool rts, bool dtr)
         {
             CommName = name;
-            _mSserialPort = new SerialPort(name)
+            _mSerialPort = new SerialPort(name)
             {
                 BaudRate = baudRate,
                 Parity = Parity.None,
@@ -79,7 +79,7 @@ namespace Brironix.LibComm
             int dataBits, StopBits stopBits)
         {
             CommName = comPortName;
-            _mSserialPort = new SerialPort(comPortName, mBaudRate, parity, dataBits, stopBits)
+            _mSerialPort = new SerialPort(comPortName, mBaudRate, parity, dataBits, stopBits)
             {
                 RtsEnable = false,
                 DtrEnable = false,
@@ -97,21 +97,21 @@ namespace Brironix.LibComm
         /// </summary>
         public void SetSerialPort(string comPortName, int mBaudRate, int dataBits, int stopBits)
         {
-            if (_mSserialPort.IsOpen)
+            if (_mSerialPort.IsOpen)
             {
-                _mSserialPort.Close();
+                _mSerialPort.Close();
             }
-            _mSserialPort.PortName = comPortName;
-            _mSserialPort.BaudRate = mBaudRate;
-            _mSserialPort.Parity = Parity.None;
-            _mSserialPort.DataBits = dataBits;
-            _mSserialPort.StopBits = (StopBits)stopBits;
-            _mSserialPort.Handshake = Handshake.None;
-            _mSserialPort.RtsEnable = false;
-            _mSserialPort.DtrEnable = false;
-            _mSserialPort.ReadTimeout = 500;
-            _mSserialPort.WriteTimeout = 500;
-            _mSserialPort.NewLine = "\r\n";
+            _mSerialPort.PortName = comPortName;
+            _mSerialPort.BaudRate = mBaudRate;
+            _mSerialPort.Parity = Parity.None;
+            _mSerialPort.DataBits = dataBits;
+            _mSerialPort.StopBits = (StopBits)stopBits;
+            _mSerialPort.Handshake = Handshake.None;
+            _mSerialPort.RtsEnable = false;
+            _mSerialPort.DtrEnable = false;
+            _mSerialPort.ReadTimeout = 500;
+            _mSerialPort.WriteTimeout = 500;
+            _mSerialPort.NewLine = "\r\n";
             SetSerialPort();
         }
 
@@ -122,15 +122,15 @@ namespace Brironix.LibComm
         public override bool Start()
         {
             var flag = false;
-            if (_mSserialPort.IsOpen)
+            if (_mSerialPort.IsOpen)
             {
-                _mSserialPort.Close();
-                _mSserialPort.Dispose();
+                _mSerialPort.Close();
+                _mSerialPort.Dispose();
             }
             // Any exception from Open returns false and leaves _mIsStart false.
             try
             {
-                _mSserialPort?.Open();
+                _mSerialPort?.Open();
                 flag = true;
                 _mIsStart = true;
             }
@@ -149,10 +149,10 @@ namespace Brironix.LibComm
         /// </summary>
         public override bool Close()
         {
-            if (_mSserialPort != null)
+            if (_mSerialPort != null)
             {
-                _mSserialPort.Close();
-                _mSserialPort.Dispose();
+                _mSerialPort.Close();
+                _mSerialPort.Dispose();
 
                 _mIsStart = false;
             }
@@ -161,7 +161,7 @@ namespace Brironix.LibComm
 
         #region 事件
 
-        private void MSserialPortDataReceived(object sender, SerialDataReceivedEventArgs e)
+        private void MSerialPortDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // Bails out only when the link is not started and a transfer is running at the same
             // time.
@@ -176,9 +176,9 @@ namespace Brironix.LibComm
                 // Takes a 42-byte block only when more than 42 bytes are waiting: with exactly 42
                 // pending nothing is read, and with 43 the first 42 are read and one stays
                 // buffered.
-                if (_mSserialPort.BytesToRead > 42)
+                if (_mSerialPort.BytesToRead > 42)
                 {
-                    _mSserialPort.Read(bits, 0, 42);
+                    _mSerialPort.Read(bits, 0, 42);
                 }
             }
             catch (Exception err)
@@ -188,13 +188,13 @@ namespace Brironix.LibComm
         }
         #endregion
 
-        #region 对外外口
+        #region 对外接口
 
         public override bool ReadData(ref byte[] data)
         {
-            if (_mSserialPort == null)
+            if (_mSerialPort == null)
                 return false;
-            if (_mSserialPort.IsOpen && _mIsStart)
+            if (_mSerialPort.IsOpen && _mIsStart)
             {
                 
                 try
@@ -205,7 +205,7 @@ namespace Brironix.LibComm
                     // wait is at most about 50 ms.
                     for (int i = 0; i++ < 5;)
                     {
-                        if (_mSserialPort.BytesToRead >= data.Length)
+                        if (_mSerialPort.BytesToRead >= data.Length)
                             break;
                         Thread.Sleep(10);                        
                     }
@@ -213,9 +213,9 @@ namespace Brironix.LibComm
                     // Reads the smaller of the pending count and the buffer length; for example, 6
                     // bytes pending into a 16-byte array reads 6 and leaves the rest of the array
                     // untouched.
-                    _mSserialPort.Read(data, 0,  
-                        _mSserialPort.BytesToRead >= data.Length ? data.Length :  
-                        _mSserialPort.BytesToRead);
+                    _mSerialPort.Read(data, 0,  
+                        _mSerialPort.BytesToRead >= data.Length ? data.Length :  
+                        _mSerialPort.BytesToRead);
 
                     _mReceiveEventFlag = false;
 
@@ -232,12 +232,12 @@ namespace Brironix.LibComm
             return false;
         }
 
-        public override bool SendData(string data, int wiatTimes)
+        public override bool SendData(string data, int waitTimes)
         {
-            if (_mSserialPort == null)
+            if (_mSerialPort == null)
                 return false;
 
-            if (_mSserialPort.IsOpen && _mIsStart)
+            if (_mSerialPort.IsOpen && _mIsStart)
             {
                
                 try
@@ -247,9 +247,9 @@ namespace Brironix.LibComm
 
                     // Both buffers are emptied so that stale input and unsent output cannot mix
                     // with this write.
-                    _mSserialPort.DiscardInBuffer();
-                    _mSserialPort.DiscardOutBuffer();
-                    _mSserialPort.Write(data);
+                    _mSerialPort.DiscardInBuffer();
+                    _mSerialPort.DiscardOutBuffer();
+                    _mSerialPort.Write(data);
 
                     _mReceiveEventFlag = false;
 
@@ -273,9 +273,9 @@ namespace Brironix.LibComm
                 return;
             try
             {
-                if (_mSserialPort.IsOpen)
+                if (_mSerialPort.IsOpen)
                 {
-                    _mSserialPort.Write(data,offset,count);
+                    _mSerialPort.Write(data,offset,count);
                 }
             }
             catch (Exception ex)
@@ -290,10 +290,10 @@ namespace Brironix.LibComm
         /// </summary>
         public override int SendCommand(byte[] sendData, ref byte[] receiveData , int waitTimes)
         {
-            if (_mSserialPort == null)
+            if (_mSerialPort == null)
                 return -1;
 
-            if (_mSserialPort.IsOpen && _mIsStart)
+            if (_mSerialPort.IsOpen && _mIsStart)
             {
                 try
                 {
@@ -305,29 +305,29 @@ namespace Brironix.LibComm
 
                     // Only the output buffer is cleared here, so bytes already waiting in the
                     // input buffer count toward the reply.
-                    _mSserialPort.DiscardOutBuffer();//清除输出缓冲区
-                    _mSserialPort.Write(sendData, 0, sendData.Length); //发送命令
+                    _mSerialPort.DiscardOutBuffer();//清除输出缓冲区
+                    _mSerialPort.Write(sendData, 0, sendData.Length); //发送命令
                     
                     // Waits up to waitTimes rounds of 10 ms and leaves early once receiveData can
                     // be filled; for example, waitTimes 20 allows about 200 ms, and 0 or less
                     // skips the wait.
                     for (int i = 0; i++ < waitTimes;)
                     {
-                        if (_mSserialPort.BytesToRead >= receiveData.Length)
+                        if (_mSerialPort.BytesToRead >= receiveData.Length)
                             break;
                         Thread.Sleep(10);
                     }
 
-                    var ret = _mSserialPort.Read(receiveData, 0,
-                        _mSserialPort.BytesToRead >= receiveData.Length ? receiveData.Length :
-                            _mSserialPort.BytesToRead);
+                    var ret = _mSerialPort.Read(receiveData, 0,
+                        _mSerialPort.BytesToRead >= receiveData.Length ? receiveData.Length :
+                            _mSerialPort.BytesToRead);
 
                     _mReceiveEventFlag = false;
 
                     dataMutex.ReleaseMutex();
                     return ret;
                 }
-                catch (Exception e)
+                catch
                 {
                     _mReceiveEventFlag = false;
                     // The mutex is released on the error path too, so a failed command does not
@@ -347,32 +347,32 @@ namespace Brironix.LibComm
         /// </summary>
         public override int SendCommand(char[] sendData, ref char[] receiveData, int waitTimes)
         {
-            if (_mSserialPort == null)
+            if (_mSerialPort == null)
                 return -1;
 
-            if (_mSserialPort.IsOpen && _mIsStart)
+            if (_mSerialPort.IsOpen && _mIsStart)
             {
                 try
                 {
                     _mReceiveEventFlag = true;
 
-                    _mSserialPort.DiscardInBuffer();
-                    _mSserialPort.DiscardOutBuffer();
-                    _mSserialPort.Write(sendData, 0, sendData.Length);
+                    _mSerialPort.DiscardInBuffer();
+                    _mSerialPort.DiscardOutBuffer();
+                    _mSerialPort.Write(sendData, 0, sendData.Length);
                     while (waitTimes-- > 0)
                     {
-                        if (_mSserialPort.BytesToRead >= receiveData.Length)
+                        if (_mSerialPort.BytesToRead >= receiveData.Length)
                             break;
                         Thread.Sleep(10);
                     }
-                    var ret = _mSserialPort.Read(receiveData, 0, 
-                        _mSserialPort.BytesToRead >= receiveData.Length ? receiveData.Length :
-                            _mSserialPort.BytesToRead);
+                    var ret = _mSerialPort.Read(receiveData, 0, 
+                        _mSerialPort.BytesToRead >= receiveData.Length ? receiveData.Length :
+                            _mSerialPort.BytesToRead);
 
                     _mReceiveEventFlag = false;
                     return ret;
                 }
-                catch (Exception e)
+                catch
                 {
                     _mReceiveEventFlag = false;
                     return -1;
