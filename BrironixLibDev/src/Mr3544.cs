@@ -2,7 +2,6 @@
  * Reads a voltmeter over text commands. CheckSerial confirms the instrument by its identification
  * reply, and Read fetches one value into dt[0]. Both keep the outcome in MStatus and return it.
  */
-using System;
 using System.Globalization;
 
 namespace Brironix.LibDev

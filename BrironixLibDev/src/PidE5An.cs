@@ -9,9 +9,6 @@
  * inherited MStatus.
  */
 using System;
-using System.IO.Ports;
-using System.Xml.Serialization;
-using Brironix.LibComm;
 using Brironix.LibOther;
 using System.Threading;
 
@@ -71,8 +68,7 @@ namespace Brironix.LibDev
 
             // Fills data[0] with the reading divided by decadeFactor. The frame's last byte goes
             // out as stored, since ReadCmd does not recompute it.
-            var bRet = ReadCmd(ref data, cmd, decadeFactor, 20);
-            return bRet;
+            return ReadCmd(ref data, cmd, decadeFactor, 20);
         }
 
         /// <summary>
@@ -81,9 +77,9 @@ namespace Brironix.LibDev
         /// header check, the marker search and the parse, and a later failure overwrites an earlier
         /// success.
         /// </summary>
-        private int ReadSigment()
+        private int ReadSegment()
         {
-            int sigment = 0;
+            int segment = 0;
             byte[] cmd = new byte[] { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x31
                                     , 0x43, 0x30, 0x30, 0x30, 0x31, 0x35, 0x30, 0x30, 0x30, 0x30, 0x30, 0x31
                                     , 0x03, 0x44 };
@@ -147,7 +143,7 @@ namespace Brironix.LibDev
 
             try
             {
-                sigment = Int32.Parse(strHex, System.Globalization.NumberStyles.AllowHexSpecifier);
+                segment = Int32.Parse(strHex, System.Globalization.NumberStyles.AllowHexSpecifier);
             }
             catch
             {
@@ -155,7 +151,7 @@ namespace Brironix.LibDev
                 MStatus = false;
             }
 
-            return sigment;
+            return segment;
         }
 
         /// <summary>
@@ -262,20 +258,20 @@ namespace Brironix.LibDev
         /// segment 1, give 900 - 600 + 10 = 310. A remainTime of 200 then yields 1 if temperatures
         /// 0 and 1 differ by 0.5 or less. The segment must index into both sendTemps and sendTimes.
         /// </summary>
-        private int IsStanbyTemperture(int sigment,int remainTime)
+        private int IsStandbyTemperature(int segment,int remainTime)
         {
             //不够一个分段时间的自动升温设置
-            if (sigment <= 0||mPidSendData==null)
+            if (segment <= 0||mPidSendData==null)
             {
                 return -1;
             }
-            double oldDeltaTempValue = mPidSendData.sendTemps[sigment] - mPidSendData.sendTemps[sigment - 1];
+            double oldDeltaTempValue = mPidSendData.sendTemps[segment] - mPidSendData.sendTemps[segment - 1];
             double spendTime = 0;
-            for (int i = 0; i <= sigment; i++)
+            for (int i = 0; i <= segment; i++)
             {
-                spendTime += this.mPidSendData.sendTimes[i];
+                spendTime += mPidSendData.sendTimes[i];
             }
-            spendTime = this.PidSpendTotalTime - spendTime + 10;
+            spendTime = PidSpendTotalTime - spendTime + 10;
             if(oldDeltaTempValue<=0.5&&remainTime<spendTime)
             {
                 return 1;
@@ -286,7 +282,7 @@ namespace Brironix.LibDev
         /// <summary>
         /// Builds the full status record in data, which must hold at least six slots. The slots
         /// are: [0] actual temperature, [1] set temperature, [2] elapsed time, [3] remaining time,
-        /// [4] the 1 or -1 from IsStanbyTemperture, and [5] the segment. Only the set-point read
+        /// [4] the 1 or -1 from IsStandbyTemperature, and [5] the segment. Only the set-point read
         /// and the actual read count toward the result, which is true only if both succeeded.
         /// </summary>
         public override bool ReadSp(ref double[] data)
@@ -308,10 +304,10 @@ namespace Brironix.LibDev
             ReadRemainTime(ref passTime, ref remainTime);
             data[2] = passTime;
             data[3] = remainTime;
-            // The segment is read before slot 4 because IsStanbyTemperture takes the segment and
+            // The segment is read before slot 4 because IsStandbyTemperature takes the segment and
             // the remaining time as its inputs.
-            data[5] = ReadSigment();
-            data[4] = IsStanbyTemperture((int)data[5], (int)data[3]);
+            data[5] = ReadSegment();
+            data[4] = IsStandbyTemperature((int)data[5], (int)data[3]);
             return bRet;
         }
 
@@ -343,7 +339,7 @@ namespace Brironix.LibDev
         /// Writes RunningTimes as eight hex digits at offset 22, so 3 becomes 00000003. A negative
         /// count is first set to 1, and that change is kept in RunningTimes; 0 is sent as is.
         /// </summary>
-        private bool WirteProgramRepet()
+        private bool WriteProgramRepeat()
         {
             if (RunningTimes < 0)
             {
@@ -352,11 +348,11 @@ namespace Brironix.LibDev
             //write repet times
             byte[] cmd = new byte[] { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x32, 0x44, 0x41 , 0x30, 0x30, 0x30, 0x42
                                     , 0x30, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x03, 0x4D };
-            string strRepetTimesHex = RunningTimes.ToString("X8");
-            var RunningTimesCmd = StringFormat.StringToByte(strRepetTimesHex);
-            for (int i = 0; i < RunningTimesCmd.Length; i++)
+            string strRepeatTimesHex = RunningTimes.ToString("X8");
+            var runningTimesCmd = StringFormat.StringToByte(strRepeatTimesHex);
+            for (int i = 0; i < runningTimesCmd.Length; i++)
             {
-                cmd[i + 22] = RunningTimesCmd[i];
+                cmd[i + 22] = runningTimesCmd[i];
             }
 
             return WriteCmd(cmd, 10);
@@ -375,7 +371,7 @@ namespace Brironix.LibDev
             byte[] buffer = new byte[128];
 
             StartOrStop(false);//stop program
-            this.WirteProgramRepet();
+            WriteProgramRepeat();
             //写入分段升温时间和温度
             for (var i = 0; i < temp.Length; i++)
             {
@@ -435,7 +431,7 @@ namespace Brironix.LibDev
         }
 
         ////可变区域切换
-        private bool ChangeAriableArea()
+        private bool ChangeVariableArea()
         {
             // Sends a fixed operation frame. SetSegmentNum goes on to write the grouping only if
             // this succeeds.
@@ -504,8 +500,8 @@ namespace Brironix.LibDev
             // text 00000096, while -1.0 gives the two's-complement text FFFFFF9C. WriteCmd
             // recomputes the last byte afterwards.
             byte[] cmd = { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x32, 0x43, 0x35, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x33, 0x38, 0x34, 0x03, 0x3D };
-            string strTimeHex = ((int)(dP * _hundredFactor)).ToString("X8");
-            var pCmd = StringFormat.StringToByte(strTimeHex);
+            string strValueHex = ((int)(dP * _hundredFactor)).ToString("X8");
+            var pCmd = StringFormat.StringToByte(strValueHex);
             for (int i = 0; i < pCmd.Length; i++)
             {
                 cmd[i + 22] = pCmd[i];
@@ -519,8 +515,8 @@ namespace Brironix.LibDev
 
             // Same layout as WriteP but scaled by decadeFactor. The sig argument is ignored.
             byte[] cmd = { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x32, 0x43, 0x35, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x32, 0x38, 0x03, 0x39 };
-            string strTimeHex = ((int)(dI * decadeFactor)).ToString("X8");
-            var iCmd = StringFormat.StringToByte(strTimeHex);
+            string strValueHex = ((int)(dI * decadeFactor)).ToString("X8");
+            var iCmd = StringFormat.StringToByte(strValueHex);
             for (int i = 0; i < iCmd.Length; i++)
             {
                 cmd[i + 22] = iCmd[i];
@@ -535,8 +531,8 @@ namespace Brironix.LibDev
             // Same layout as WriteI, with its own address and decadeFactor scaling. The sig
             // argument is ignored.
             byte[] cmd = { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x32, 0x43, 0x35, 0x30, 0x30, 0x30, 0x32, 0x30, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x41, 0x03, 0x41 };
-            string strTimeHex = ((int)(dD * decadeFactor)).ToString("X8");
-            var iCmd = StringFormat.StringToByte(strTimeHex);
+            string strValueHex = ((int)(dD * decadeFactor)).ToString("X8");
+            var iCmd = StringFormat.StringToByte(strValueHex);
             for (int i = 0; i < iCmd.Length; i++)
             {
                 cmd[i + 22] = iCmd[i];
@@ -549,8 +545,8 @@ namespace Brironix.LibDev
             // The alarm temperature times decadeFactor, truncated and written as eight hex digits
             // at offset 22.
             byte[] cmd = { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x32, 0x43, 0x34, 0x30, 0x30, 0x30, 0x38, 0x30, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x35, 0x41, 0x41, 0x03, 0x4F };
-            string strTimeHex = ((int)(dOverTempAlarm * decadeFactor)).ToString("X8");
-            var sCmd = StringFormat.StringToByte(strTimeHex);
+            string strValueHex = ((int)(dOverTempAlarm * decadeFactor)).ToString("X8");
+            var sCmd = StringFormat.StringToByte(strValueHex);
             for (int i = 0; i < sCmd.Length; i++)
             {
                 cmd[i + 22] = sCmd[i];
@@ -687,8 +683,8 @@ namespace Brironix.LibDev
                 , 0x30, 0x34, 0x03, 0x31 };
             // The count is written as eight hex digits at offset 22, so 10 becomes 0000000A.
             // WriteCmd waits 50 for the reply.
-            string strXiangshu = iUseSegment.ToString("X8");
-            var iCmd = StringFormat.StringToByte(strXiangshu);
+            string strSegmentCount = iUseSegment.ToString("X8");
+            var iCmd = StringFormat.StringToByte(strSegmentCount);
             for (int i = 0; i < iCmd.Length; i++)
             {
                 cmd[i + 22] = iCmd[i];
@@ -701,13 +697,13 @@ namespace Brironix.LibDev
         ////命令4
         private bool SetSegmentNum(NumberOfSegmentType iSegmentNum)
         {
-            //Change AriableArea to 0
-            if (ChangeAriableArea())
+            //Change VariableArea to 0
+            if (ChangeVariableArea())
             {
                 //write Group No. forSegmentsetting
                 byte[] cmd = { 0x02, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x32, 0x43, 0x34, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x30, 0x34, 0x03, 0x37 };
                 // The enum's numeric value is written as eight decimal digits at offset 22, not as
-                // hex. This write happens only if ChangeAriableArea succeeded; otherwise the
+                // hex. This write happens only if ChangeVariableArea succeeded; otherwise the
                 // method returns false.
                 string strData = ((int)iSegmentNum).ToString("D8");
                 var dataCmd = StringFormat.StringToByte(strData);
@@ -852,7 +848,7 @@ namespace Brironix.LibDev
             {
                 UInt64 factNum = UInt64.Parse(value);
                 num = GetHexChar((factNum % 16).ToString()) + num;
-                value = Math.Floor(Convert.ToDouble(factNum / 16)).ToString(); ;
+                value = Math.Floor(Convert.ToDouble(factNum / 16)).ToString();
             }
             num = GetHexChar(value) + num;
             return num;

@@ -5,7 +5,7 @@
  * which recomputes the check byte, while run, stop, reset and area frames go through OperateCmd
  * with their literal last byte. Every exchange holds the instance lock around mProtocolBase and
  * overwrites the shared MStatus, which most methods return. Structural settings (time unit,
- * segment count) are preceded by ChangeAriableArea and followed by Reset and a three-second pause.
+ * segment count) are preceded by ChangeVariableArea and followed by Reset and a three-second pause.
  */
 using System;
 using System.Text;
@@ -94,21 +94,20 @@ namespace Brironix.LibDev
                 };
             // ReadCmd writes only data[0], so data needs at least one element. ReadSp relies on
             // this call leaving data[1] and higher untouched.
-            bool bRet = ReadCmd(ref data, rpvCmd, decadeFactor, 20);
-            return bRet;
+            return ReadCmd(ref data, rpvCmd, decadeFactor, 20);
         }
 
         /// <summary>
         /// 读当前工作段
         /// </summary>
         /// <returns></returns>
-        private int ReadSigment()
+        private int ReadSegment()
         {
-            int iSigment = 0;
+            int iSegment = 0;
 
             // Unlike the other read templates, this one has its final byte recomputed just below,
             // so the literal last value in the array has no effect.
-            byte[] readSigmentCmd = new byte[]
+            byte[] readSegmentCmd = new byte[]
             {
                 //STX（02H）	2个字符ASCII码	1个字符	   4个字符ASCII码	   8个字符ASCII码    ETX（03H）	2个字符ASCII码
                 //2＜HH＜FF	1＜H＜15	  1＜C＜F	    PV、SP等	    00000000～FFFFFFFF	
@@ -119,16 +118,16 @@ namespace Brironix.LibDev
             // Check byte: XOR of every byte after STX up to and including ETX (indices 1 to
             // Length-2), stored in the last slot. WriteCmd applies the same rule.
             uint checkData = 0;
-            for (int i = 1; i < readSigmentCmd.Length - 1; i++)
+            for (int i = 1; i < readSegmentCmd.Length - 1; i++)
             {
-                checkData ^= readSigmentCmd[i];
+                checkData ^= readSegmentCmd[i];
             }
-            readSigmentCmd[readSigmentCmd.Length - 1] = (byte)checkData;
+            readSegmentCmd[readSegmentCmd.Length - 1] = (byte)checkData;
 
             byte[] result = new byte[25];
             lock (this)
             {
-                mProtocolBase?.SendCommand(readSigmentCmd, ref result, 20);
+                mProtocolBase?.SendCommand(readSegmentCmd, ref result, 20);
             }
 
             // This header check sets the initial status; the ETX search and the parse below can
@@ -172,15 +171,15 @@ namespace Brironix.LibDev
             try
             {
                 // The field is hex text, e.g. 0000000A gives segment 10. On a parse failure
-                // iSigment stays 0 and MStatus is false.
-                iSigment = int.Parse(segvalue, System.Globalization.NumberStyles.AllowHexSpecifier);
+                // iSegment stays 0 and MStatus is false.
+                iSegment = int.Parse(segvalue, System.Globalization.NumberStyles.AllowHexSpecifier);
             }
             catch
             {
                 MStatus = false;
             }
 
-            return iSigment;
+            return iSegment;
         }
 
         /// <summary>
@@ -192,7 +191,7 @@ namespace Brironix.LibDev
             // Starts at 9999 so that a failed parse still yields a number below: 99 hundreds
             // become 5940, plus 99, giving an elapsed value of 6039.
             int leftTime = 9999;
-            byte[] readSigmentCmd = new byte[]
+            byte[] readRemainTimeCmd = new byte[]
             {
                 //STX（02H）	2个字符ASCII码	1个字符	   4个字符ASCII码	   8个字符ASCII码    ETX（03H）	2个字符ASCII码
                 //2＜HH＜FF	1＜H＜15	  1＜C＜F	    PV、SP等	    00000000～FFFFFFFF	
@@ -200,20 +199,20 @@ namespace Brironix.LibDev
                 0x43,0x36,0x30,0x30,0x30,0x42,0x30,0x30,0x30,0x30,
                 0x30,0x31, 0x03,0x34,
             };
-            // Same XOR check byte as in ReadSigment, over indices 1 to Length-2.
+            // Same XOR check byte as in ReadSegment, over indices 1 to Length-2.
             uint checkData = 0;
-            for (int i = 1; i < readSigmentCmd.Length - 1; i++)
+            for (int i = 1; i < readRemainTimeCmd.Length - 1; i++)
             {
-                checkData ^= readSigmentCmd[i];
+                checkData ^= readRemainTimeCmd[i];
             }
-            readSigmentCmd[readSigmentCmd.Length - 1] = (byte)checkData;
+            readRemainTimeCmd[readRemainTimeCmd.Length - 1] = (byte)checkData;
 
             byte[] result = new byte[25];
             // With no link, or a negative SendCommand result, the method returns false at once and
             // leaves passTimes and remainTimes at the caller's values.
             lock (this)
             {
-                if (mProtocolBase == null || mProtocolBase.SendCommand(readSigmentCmd, ref result, 20) < 0)
+                if (mProtocolBase == null || mProtocolBase.SendCommand(readRemainTimeCmd, ref result, 20) < 0)
                 {
                     MStatus = false;
                     return MStatus;
@@ -255,12 +254,12 @@ namespace Brironix.LibDev
                 MStatus = false;
             }
 
-            string segvalue = Encoding.ASCII.GetString(lefttimesbytes, 0, 8);
+            string leftTimeValue = Encoding.ASCII.GetString(lefttimesbytes, 0, 8);
             try
             {
-                // Parsed as decimal, not hex as in ReadCmd and ReadSigment, so the field's digits
+                // Parsed as decimal, not hex as in ReadCmd and ReadSegment, so the field's digits
                 // are read literally.
-                leftTime = int.Parse(segvalue);
+                leftTime = int.Parse(leftTimeValue);
             }
             catch
             {
@@ -268,23 +267,23 @@ namespace Brironix.LibDev
             }
 
             // Splits the number into hundreds and remainder and multiplies the hundreds by 60. For
-            // example, 520 gives iMinutes 300 and iSends 20, so passTimes becomes 320.
+            // example, 520 gives iMinutes 300 and iSeconds 20, so passTimes becomes 320.
             int iMinutes = (leftTime / 100) * 60;
-            int iSends = leftTime % 100;
+            int iSeconds = leftTime % 100;
             // leftTime2 is PidSpendTotalTime divided evenly over RunningTimes + 1 runs.
             // RunningIndex advances on every call whose elapsed value has reached that share, e.g.
             // total 1200 with RunningTimes 1 gives 600. The check is skipped when the total is 0
             // or less.
             double leftTime2 = (PidSpendTotalTime / (RunningTimes + 1));
-            if (leftTime2 <= (double)(iMinutes + iSends) && PidSpendTotalTime > 0)
+            if (leftTime2 <= iMinutes + iSeconds && PidSpendTotalTime > 0)
             {
                 RunningIndex++;
             }
 
-            passTimes = iMinutes + iSends;
+            passTimes = iMinutes + iSeconds;
             // Uses RunningIndex after any increment above. With total 1200, elapsed 320 and
             // RunningIndex 1 this gives 880; the result is truncated to a whole number.
-            remainTimes = (int)(PidSpendTotalTime - (iMinutes + iSends) * RunningIndex);
+            remainTimes = (int)(PidSpendTotalTime - (iMinutes + iSeconds) * RunningIndex);
             
 
             return MStatus;
@@ -295,22 +294,22 @@ namespace Brironix.LibDev
         /// drop counts) and remainTime is below the time left after this segment plus 10; otherwise
         /// it returns -1. Segment 0 or a null profile always gives -1.
         /// </summary>
-        private int IsStanbyTemperture(int sigment, int remainTime)
+        private int IsStandbyTemperature(int segment, int remainTime)
         {
-            if (sigment <= 0 || mPidSendData == null)
+            if (segment <= 0 || mPidSendData == null)
             {
                 return -1;
             }
 
-            // sendTemps and sendTimes must both have at least sigment + 1 entries, since they are
-            // indexed up to sigment.
-            double dtemp = mPidSendData.sendTemps[sigment] - mPidSendData.sendTemps[sigment - 1];
+            // sendTemps and sendTimes must both have at least segment + 1 entries, since they are
+            // indexed up to segment.
+            double dtemp = mPidSendData.sendTemps[segment] - mPidSendData.sendTemps[segment - 1];
             double dStandbytime = 0.0;
-            for (int i = 0; i <= sigment; i++)
+            for (int i = 0; i <= segment; i++)
             {
                 dStandbytime += mPidSendData.sendTimes[i];
             }
-            // Example: sendTimes 100, 200, 300, sigment 1 and PidSpendTotalTime 600. The loop sums
+            // Example: sendTimes 100, 200, 300, segment 1 and PidSpendTotalTime 600. The loop sums
             // 300, the threshold is 600 - 300 + 10 = 310, and a remainTime of 250 qualifies.
             dStandbytime = PidSpendTotalTime - dStandbytime + 10.0;
             if (dtemp <= 0.5 && remainTime < dStandbytime)
@@ -353,10 +352,10 @@ namespace Brironix.LibDev
 
             // data must have at least six slots: [0] actual, [1] set point, [2] elapsed, [3]
             // remaining, [4] standby flag, [5] segment.
-            data[5] = ReadSigment();
-            // The standby check needs the segment number, so ReadSigment runs first. Both
+            data[5] = ReadSegment();
+            // The standby check needs the segment number, so ReadSegment runs first. Both
             // arguments are truncated from double to int.
-            data[4] = IsStanbyTemperture((int)data[5], (int)data[3]);
+            data[4] = IsStandbyTemperature((int)data[5], (int)data[3]);
             
             return bRet;
         }
@@ -375,19 +374,19 @@ namespace Brironix.LibDev
                 return false;
             }
 
-            double[] eTime = new double[mPidSendData.Count];
             double[] eTemp = new double[mPidSendData.Count];
+            double[] eTime = new double[mPidSendData.Count];
 
-            // Each point's element 0 is stored as its temperature and element 1 as its time.
+            // Each point's element 0 is its time and element 1 its temperature.
             for (int i = 0; i < mPidSendData.Count; i++)
             {
                 double[] d = mPidSendData.GetOnePoint(i);
-                eTemp[i] = d[0];
-                eTime[i] = d[1];
+                eTime[i] = d[0];
+                eTemp[i] = d[1];
             }
 
  
-            return Send(eTime, eTemp);
+            return Send(eTemp, eTime);
         }
 
         /// <summary>
@@ -482,7 +481,7 @@ namespace Brironix.LibDev
             return OperateCmd(resetCmd, waitTime);
         }
         //启动承载区写入
-        private bool ChangeAriableArea()
+        private bool ChangeVariableArea()
         {
             // Differs from the reset frame only in byte 11 and the final byte. SetTimeUnit and
             // SetSegmentNum send it first and abort if it fails.
@@ -505,7 +504,7 @@ namespace Brironix.LibDev
         public override bool SetTimeUnit(TimeUintType euTimeUnit)
         {
             // If the area switch is not acknowledged, nothing is written and false is returned.
-            if (!ChangeAriableArea())
+            if (!ChangeVariableArea())
             {
                 return false;
             }
@@ -521,7 +520,7 @@ namespace Brironix.LibDev
             // The enum value is written as eight decimal digits (D8), not hex as in the PID
             // writes. A value of 12 therefore becomes 00000012 rather than 0000000C.
             string strvalue = ((int)euTimeUnit).ToString("D8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -628,7 +627,7 @@ namespace Brironix.LibDev
             // The value is scaled, truncated and written as eight hex characters at offsets 22–29.
             // A P of 2.5 becomes 250, text 000000FA.
             string strvalue = ((int)(dP * _hundredFactor)).ToString("X8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -655,7 +654,7 @@ namespace Brironix.LibDev
             };
 
             string strvalue = ((int)(dI * decadeFactor)).ToString("X8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -682,7 +681,7 @@ namespace Brironix.LibDev
             };
             // Identical to WriteI apart from request byte 15.
             string strvalue = ((int)(dD * decadeFactor)).ToString("X8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -712,7 +711,7 @@ namespace Brironix.LibDev
             // 32-bit two's complement (e.g. -10 becomes FFFFFFF6), which ReadCmd's hex parse turns
             // back into -10.
             string strvalue = ((int)(dOverTempAlarm * decadeFactor)).ToString("X8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -743,7 +742,7 @@ namespace Brironix.LibDev
             // gets 3072 (0C00). This text goes to offsets 12–15.
             uint iSegment = (uint)(1024 + segmentId * 1024);
             string strvalue = iSegment.ToString("X4");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 12] = value[i];
@@ -752,7 +751,7 @@ namespace Brironix.LibDev
             // The value goes to offsets 22–29. WriteCmd then overwrites the final byte, so the
             // template's last value is irrelevant.
             string strdata = temptmpvalue.ToString("X8");
-            byte[] szdata = Brironix.LibOther.StringFormat.StringToByte(strdata);
+            byte[] szdata = StringFormat.StringToByte(strdata);
             for (int i = 0; i < szdata.Length; i++)
             {
                 cmd[i + 22] = szdata[i];
@@ -782,21 +781,21 @@ namespace Brironix.LibDev
             int iMinutes = (int)(times / 60);
             // Example: 360 gives iMinutes 6 and remainder 0, so pidtimes is 600 (00000258). The
             // remainder is divided by 100 and rounded to two decimals: 75 gives 1 and 0.15, so 115.
-            times = Math.Round((double)(times - iMinutes * 60) / 100, 2);
+            times = Math.Round((times - iMinutes * 60) / 100, 2);
 
             int pidtimes = (int)Math.Round((iMinutes + times) * _hundredFactor);
 
             // The time for segment n sits at 1026 + n*1024, two above its temperature address.
             uint iSegment = (uint)(1026 + segmentId * 1024);
             string strvalue = iSegment.ToString("X4");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 12] = value[i];
             }
 
             string strdata = pidtimes.ToString("X8");
-            byte[] szdata = Brironix.LibOther.StringFormat.StringToByte(strdata);
+            byte[] szdata = StringFormat.StringToByte(strdata);
             for (int i = 0; i < szdata.Length; i++)
             {
                 cmd[i + 22] = szdata[i];
@@ -834,22 +833,22 @@ namespace Brironix.LibDev
             switch (iSegmentNum)
             {
                 case NumberOfSegmentType.EEight:
-                    segments = (int)8;
+                    segments = 8;
                     break;
                 case NumberOfSegmentType.ETwelve:
-                    segments = (int)12;
+                    segments = 12;
                     break;
                 case NumberOfSegmentType.ESixteen:
-                    segments = (int)16;
+                    segments = 16;
                     break;
                 case NumberOfSegmentType.ETwenty:
-                    segments = (int)20;
+                    segments = 20;
                     break;
                 case NumberOfSegmentType.EThirtyTwo:
-                    segments = (int)32;
+                    segments = 32;
                     break;
                 default:
-                    segments = (int)8;
+                    segments = 8;
                     break;
             }
 
@@ -869,7 +868,7 @@ namespace Brironix.LibDev
             };
             // Written as hex, so 12 becomes 0000000C.
             string strvalue = iUseSegment.ToString("X8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -886,7 +885,7 @@ namespace Brironix.LibDev
         private bool SetSegmentNum(NumberOfSegmentType iSegmentNum)
         {
             //启动承载区写入
-            if (!ChangeAriableArea()) return false;
+            if (!ChangeVariableArea()) return false;
 
             byte[] cmd = new byte[]
             {
@@ -900,7 +899,7 @@ namespace Brironix.LibDev
 
             // The segment-count enum value is written as eight decimal digits, as in SetTimeUnit.
             string strvalue = ((int)iSegmentNum).ToString("D8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];
@@ -928,22 +927,22 @@ namespace Brironix.LibDev
             switch (iSegmentNum)
             {
                 case NumberOfSegmentType.EEight:
-                    programIdMaxLimit = (int)32;
+                    programIdMaxLimit = 32;
                     break;
                 case NumberOfSegmentType.ETwelve:
-                    programIdMaxLimit = (int)20;
+                    programIdMaxLimit = 20;
                     break;
                 case NumberOfSegmentType.ESixteen:
-                    programIdMaxLimit = (int)16;
+                    programIdMaxLimit = 16;
                     break;
                 case NumberOfSegmentType.ETwenty:
-                    programIdMaxLimit = (int)12;
+                    programIdMaxLimit = 12;
                     break;
                 case NumberOfSegmentType.EThirtyTwo:
-                    programIdMaxLimit = (int)8;
+                    programIdMaxLimit = 8;
                     break;
                 default:
-                    programIdMaxLimit = (int)8;
+                    programIdMaxLimit = 8;
                     break;
             }
 
@@ -963,7 +962,7 @@ namespace Brironix.LibDev
             };
             // Hex text, so id 16 becomes 00000010.
             string strvalue = iProgramId.ToString("X8");
-            byte[] value = Brironix.LibOther.StringFormat.StringToByte(strvalue);
+            byte[] value = StringFormat.StringToByte(strvalue);
             for (int i = 0; i < value.Length; i++)
             {
                 cmd[i + 22] = value[i];

@@ -7,7 +7,6 @@
  * lock. Every exchange sets the shared MStatus, which the methods return.
  */
 using System;
-using System.Collections.Generic;
 using System.Text;
 using Brironix.LibOther;
 
@@ -105,7 +104,7 @@ namespace Brironix.LibDev
                 {
                     pvbyte[i - 8] = result[i];
                 }
-                string mypv = System.Text.Encoding.ASCII.GetString(pvbyte, 0, 4);
+                string mypv = Encoding.ASCII.GetString(pvbyte, 0, 4);
                 try
                 {
                     // Read as hex and divided by 10, so 03E8 gives 1000 and then 100.0. A parse
@@ -128,7 +127,7 @@ namespace Brironix.LibDev
    
         /// <summary>
         /// Needs more than two points. Point 0's element 1 becomes the initial value, and points 1
-        /// and 2 supply temperature (element 0) and time (element 1) for the two segments Send
+        /// and 2 supply time (element 0) and temperature (element 1) for the two segments Send
         /// writes.
         /// </summary>
         protected override bool SendOnePoint()
@@ -138,8 +137,8 @@ namespace Brironix.LibDev
                 return false;
             }
 
-            double[] eTime = new double[2];
             double[] eTemp = new double[2];
+            double[] eTime = new double[2];
             double dInitTemp = 0;
 
             //Init Temp
@@ -149,13 +148,13 @@ namespace Brironix.LibDev
             if (mPidSendData.Count > 2)
             {
                 double[] d = mPidSendData.GetOnePoint(1);
-                eTemp[0] = d[0];
-                eTime[0] = d[1];
+                eTime[0] = d[0];
+                eTemp[0] = d[1];
                 Array.Clear(d, 0, d.Length);
 
                 d = mPidSendData.GetOnePoint(2);
-                eTemp[1] = d[0];
-                eTime[1] = d[1];
+                eTime[1] = d[0];
+                eTemp[1] = d[1];
                 //索引为0和1的已经被使用了，移除掉
                 mPidSendData.Remove(0);
                 // The removals run only after points 1 and 2 have both been read.
@@ -168,7 +167,7 @@ namespace Brironix.LibDev
                 return false;
             }
 
-            return Send(eTime, eTemp, dInitTemp);
+            return Send(eTemp, eTime, dInitTemp);
         }
 
 
@@ -459,8 +458,8 @@ namespace Brironix.LibDev
         {
             // Times: value ×100, truncated, as decimal text, so 5.2 gives 520. Temperatures: value
             // ×10, truncated, with its decimal text passed through StringFormat.ConvertHex.
-            string strValue = isTime ? ((int)(value * 100)).ToString() : Brironix.LibOther.StringFormat.ConvertHex(((int)(value * _decaFactor)).ToString());
-            byte[] tempByte = Brironix.LibOther.StringFormat.StringToByte(strValue);
+            string strValue = isTime ? ((int)(value * 100)).ToString() : StringFormat.ConvertHex(((int)(value * _decaFactor)).ToString());
+            byte[] tempByte = StringFormat.StringToByte(strValue);
             int i = 0;
             // Left-pads with 0x30 bytes to four characters: 520 gets one pad byte at offset 11 and
             // its digits at 12–14. Text longer than four characters would run past offset 14 into
@@ -484,9 +483,9 @@ namespace Brironix.LibDev
             }
             // The last two characters of ConvertHex's text for the sum fill the two sum slots just
             // before CR; CR itself is left untouched.
-            string strTmp = Brironix.LibOther.StringFormat.ConvertHex(iSum.ToString());
+            string strTmp = StringFormat.ConvertHex(iSum.ToString());
             string strSendSum = strTmp.Substring(strTmp.Length - 2, 2);
-            tempByte = Brironix.LibOther.StringFormat.StringToByte(strSendSum);
+            tempByte = StringFormat.StringToByte(strSendSum);
             outByte[outByte.Length - 3] = tempByte[0];
             outByte[outByte.Length - 2] = tempByte[1];
         }

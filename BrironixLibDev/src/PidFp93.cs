@@ -3,8 +3,8 @@
  * mProtocolBase.SendCommand, usually inside lock(this). Each read copies four reply bytes from
  * offset 8, parses them as a hex string and scales the result. Each write fills a four-byte data
  * field at offset 11 and rebuilds the two checksum bytes from the sum of all the bytes before
- * them. ReadSp is the polling entry point: it chains ReadPv, a set-value read, ReadSigment,
- * ReadRemainTime and IsStanbyTemperture, and the last three depend on the program held in
+ * them. ReadSp is the polling entry point: it chains ReadPv, a set-value read, ReadSegment,
+ * ReadRemainTime and IsStandbyTemperature, and the last three depend on the program held in
  * mPidSendData and on PidSpendTotalTime. SendOnePoint stops the controller, writes the initial
  * temperature, repeat count, step count and every segment, then starts it again. MStatus is shared
  * state that every exchange overwrites.
@@ -127,21 +127,21 @@ namespace Brironix.LibDev
             read &= MStatus;
 
             //温控器内第几段
-            int iSigment = ReadSigment();
+            int iSegment = ReadSegment();
 
             // Both values start at -1.0 and stay there if ReadRemainTime fails before parsing. On
             // success ReadRemainTime replaces them.
             double passTime = -1.0, remainTime = -1.0;
-            ReadRemainTime(iSigment, ref passTime, ref remainTime);
+            ReadRemainTime(iSegment, ref passTime, ref remainTime);
             data[2] = passTime;     //已经运行时间
             data[3] = remainTime;   //剩余运行时间
 
-            // The segment is queried a second time instead of reusing iSigment, so data[5] can
+            // The segment is queried a second time instead of reusing iSegment, so data[5] can
             // differ from the segment used for the times if the controller moves on between the
-            // two reads. A -1 from a failed read is stored as is, and IsStanbyTemperture then
+            // two reads. A -1 from a failed read is stored as is, and IsStandbyTemperature then
             // returns -1. The cast of data[3] drops any fraction of a minute.
-            data[5] = ReadSigment();
-            data[4] = IsStanbyTemperture((int)data[5], (int)data[3]);
+            data[5] = ReadSegment();
+            data[4] = IsStandbyTemperature((int)data[5], (int)data[3]);
 
             // The result is whether both temperature reads succeeded; the segment and time reads
             // only leave their status in MStatus.
@@ -149,10 +149,10 @@ namespace Brironix.LibDev
         }
 
         //读取剩余时长 分钟,当前已执行时长
-        private bool ReadRemainTime(int sigment, ref double passTimes, ref double remainTimes)
+        private bool ReadRemainTime(int segment, ref double passTimes, ref double remainTimes)
         {
             // Reads a time value from the controller and converts it to minutes. It then adds the
-            // configured durations of every segment before sigment, and sets remainTimes to
+            // configured durations of every segment before the given one, and sets remainTimes to
             // PidSpendTotalTime minus that total.
             if (mProtocolBase != null)
             {
@@ -209,10 +209,10 @@ namespace Brironix.LibDev
                     passTimes = ((val / 100) * 60 + val % 100);  //已经运行时间
                     if (mPidSendData != null && mPidSendData.sendTimes.Count > 0)
                     {
-                        // Adds the configured minutes of the earlier segments. With sigment 2 and
+                        // Adds the configured minutes of the earlier segments. With segment 2 and
                         // sendTimes [30, 60, ...], 30 + 60 is added, and the remaining time is
                         // PidSpendTotalTime minus the new total.
-                        for (int i = 0; i < sigment && i < mPidSendData.sendTimes.Count; ++i)
+                        for (int i = 0; i < segment && i < mPidSendData.sendTimes.Count; ++i)
                         {
                             passTimes += mPidSendData.sendTimes[i];
                         }
@@ -240,7 +240,7 @@ namespace Brironix.LibDev
         }
 
         //温控器当前执行的是第几段 范围[0, 31]，-1 表示读取数据出错
-        private int ReadSigment()
+        private int ReadSegment()
         {
             // Returns a zero-based segment index, or -1 when there is no transport or the reply
             // does not parse. A raw reading of 3 returns 2.
@@ -259,12 +259,12 @@ namespace Brironix.LibDev
                     tmpCount += cmdByte[i];
                 }
 
-                string strHex = Brironix.LibOther.StringFormat.ConvertHex(
+                string strHex = StringFormat.ConvertHex(
                                     tmpCount.ToString()
                                 );
                 string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
-                byte[] strHexByte = Brironix.LibOther.StringFormat.StringToByte(strHexTwo);
+                byte[] strHexByte = StringFormat.StringToByte(strHexTwo);
                 cmdByte[cmdByte.Length - 3] = strHexByte[0];
                 cmdByte[cmdByte.Length - 2] = strHexByte[1];
 
@@ -307,7 +307,7 @@ namespace Brironix.LibDev
                     if (mPidSendData != null && mPidSendData.sendTimes.Count > 0)
                     {
                         // Clamps to Count, not Count - 1. A value at or past the program length
-                        // therefore returns Count, and IsStanbyTemperture answers -1 for it.
+                        // therefore returns Count, and IsStandbyTemperature answers -1 for it.
                         if (val >= mPidSendData.sendTimes.Count)
                         {
                             val = (Int16)mPidSendData.sendTimes.Count;
@@ -334,26 +334,26 @@ namespace Brironix.LibDev
             }
         }
 
-        //温控器 运行到第sigment 段 是否达到稳定状态，-1 表示当前还没有开始运行，0 表示没有稳定，1 表示已经稳定
-        private int IsStanbyTemperture(int sigment, int remainTime)
+        //温控器 运行到第segment 段 是否达到稳定状态，-1 表示当前还没有开始运行，0 表示没有稳定，1 表示已经稳定
+        private int IsStandbyTemperature(int segment, int remainTime)
         {
             // Returns 1 when the segment is a hold and the remaining time has dropped below a
             // threshold, 0 for any other segment after the first, and -1 for segment 0, a failed
             // segment read, a segment past the program or a missing program.
-            if (sigment <= 0 || mPidSendData == null || sigment >= mPidSendData.sendTemps.Count)
+            if (segment <= 0 || mPidSendData == null || segment >= mPidSendData.sendTemps.Count)
             {
                 return -1;
             }
 
             // tempDelta is the rise from the previous segment's target. A rise of 0.5 or less, or
             // any fall, counts as a hold segment.
-            double tempDelta = mPidSendData.sendTemps[sigment] - mPidSendData.sendTemps[sigment - 1];
+            double tempDelta = mPidSendData.sendTemps[segment] - mPidSendData.sendTemps[segment - 1];
             double temptime = 0;
-            // Sums durations up to and including sigment, which relies on sendTimes being as long
+            // Sums durations up to and including segment, which relies on sendTimes being as long
             // as sendTemps, as PidPoint.Add keeps them. With sendTimes [30, 60, 90],
-            // PidSpendTotalTime 180 and sigment 1, the threshold is 180 - 90 + 10 = 100, so a
+            // PidSpendTotalTime 180 and segment 1, the threshold is 180 - 90 + 10 = 100, so a
             // remainTime of 95 returns 1.
-            for (int i = 0; i <= sigment; ++i)
+            for (int i = 0; i <= segment; ++i)
             {
                 temptime += mPidSendData.sendTimes[i];
             }
@@ -544,7 +544,7 @@ namespace Brironix.LibDev
                     int iResult = Int32.Parse(strResult, System.Globalization.NumberStyles.AllowHexSpecifier);
                     // Divides by a fixed 10.0, not by decadeFactor, so "0064" parses to 100 and
                     // yields 10.0.
-                    dResult = ((double)iResult) / 10.0;
+                    dResult = iResult / 10.0;
                 }
                 catch
                 {
@@ -596,7 +596,7 @@ namespace Brironix.LibDev
                 {
                     int iResult = Int32.Parse(strResult, System.Globalization.NumberStyles.AllowHexSpecifier);
                     // Uses the same fixed 10.0 divisor as ReadP.
-                    dResult = ((double)iResult) / 10.0;
+                    dResult = iResult / 10.0;
                 }
                 catch
                 {
@@ -649,7 +649,7 @@ namespace Brironix.LibDev
                 {
                     int iResult = Int32.Parse(strResult, System.Globalization.NumberStyles.AllowHexSpecifier);
                     // Uses the same fixed 10.0 divisor as ReadP.
-                    dResult = ((double)iResult) / 10.0;
+                    dResult = iResult / 10.0;
                 }
                 catch
                 {
@@ -736,11 +736,11 @@ namespace Brironix.LibDev
             // sent as 257. These writes hold the lock too, one exchange at a time.
             lock (this)
             {
-                WirteInitTemp(temp[0]);
+                WriteInitTemp(temp[0]);
 
-                WirteProgramRepet();
+                WriteProgramRepeat();
 
-                WirteProgramSteps(temp.Length);
+                WriteProgramSteps(temp.Length);
             }
 
             if (mProtocolBase != null)
@@ -801,10 +801,10 @@ namespace Brironix.LibDev
                 // Stop sends the frame unchanged. Start replaces byte 14 (the last data byte) and
                 // byte 17 (a checksum byte) with preset values and does not recompute the
                 // checksum.
-                if (isStart == true)
+                if (isStart)
                 {
-                    cmdByte[14] = (Byte)0x31;
-                    cmdByte[17] = (Byte)0x35;
+                    cmdByte[14] = 0x31;
+                    cmdByte[17] = 0x35;
                 }
 
                 byte[] respByte = new byte[128];
@@ -860,10 +860,10 @@ namespace Brironix.LibDev
             {
                 iHex += cmdByte[i];
             }
-            string strHex = Brironix.LibOther.StringFormat.ConvertHex(iHex.ToString());
+            string strHex = StringFormat.ConvertHex(iHex.ToString());
             string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
-            tempByte = Brironix.LibOther.StringFormat.StringToByte(strHexTwo);
+            tempByte = StringFormat.StringToByte(strHexTwo);
             cmdByte[cmdByte.Length - 3] = tempByte[0];
             cmdByte[cmdByte.Length - 2] = tempByte[1];
 
@@ -874,7 +874,7 @@ namespace Brironix.LibDev
         }
 
         //设置 初始值
-        private void WirteInitTemp(double temperature)
+        private void WriteInitTemp(double temperature)
         {
             byte[] cmdByte = new byte[]{
                 0x02, 0x30, 0x31, 0x31, 0x57, 0x30, 0x38, 0x38, 0x34,
@@ -895,7 +895,7 @@ namespace Brironix.LibDev
             {
                 hexCnt += cmdByte[i];
             }
-            string strHex = Brironix.LibOther.StringFormat.ConvertHex(hexCnt.ToString());
+            string strHex = StringFormat.ConvertHex(hexCnt.ToString());
             string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
             tempByte = StringFormat.StringToByte(strHexTwo);
@@ -909,7 +909,7 @@ namespace Brironix.LibDev
         }
 
         //设置程序运行次数
-        private void WirteProgramRepet()
+        private void WriteProgramRepeat()
         {
             // A negative RunningTimes is reset to 1 on the property itself, so later reads also
             // see 1. A value of 0 is sent unchanged.
@@ -934,10 +934,10 @@ namespace Brironix.LibDev
             uint hexCnt = 0;
             for (int i = 0; i < (cmdByte.Length - 3); i++)
             {
-                hexCnt += (cmdByte[i]);
+                hexCnt += cmdByte[i];
             }
 
-            string strHex = Brironix.LibOther.StringFormat.ConvertHex(hexCnt.ToString());
+            string strHex = StringFormat.ConvertHex(hexCnt.ToString());
 
             string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
@@ -950,7 +950,7 @@ namespace Brironix.LibDev
         }
 
         //设置程序运行的段数
-        private void WirteProgramSteps(int length)
+        private void WriteProgramSteps(int length)
         {
             byte[] cmdByte = new byte[] {
                 0x02, 0x30, 0x31, 0x31, 0x57, 0x30, 0x38, 0x38, 0x32, 0x30, 0x2C,
@@ -970,7 +970,7 @@ namespace Brironix.LibDev
             {
                 hexCnt += cmdByte[i];
             }
-            string strHex = Brironix.LibOther.StringFormat.ConvertHex(hexCnt.ToString());
+            string strHex = StringFormat.ConvertHex(hexCnt.ToString());
             string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
             bytelength = StringFormat.StringToByte(strHexTwo);
@@ -1019,7 +1019,7 @@ namespace Brironix.LibDev
                 iHex += cmdByte[i];
             }
 
-            string strHex = Brironix.LibOther.StringFormat.ConvertHex(iHex.ToString());
+            string strHex = StringFormat.ConvertHex(iHex.ToString());
             string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
             timeByte = StringFormat.StringToByte(strHexTwo);
@@ -1056,10 +1056,10 @@ namespace Brironix.LibDev
             {
                 hexCnt += outByte[i];
             }
-            string strHex = Brironix.LibOther.StringFormat.ConvertHex(hexCnt.ToString());
+            string strHex = StringFormat.ConvertHex(hexCnt.ToString());
             string strHexTwo = strHex.Substring(strHex.Length - 2, 2);
 
-            byteValue = Brironix.LibOther.StringFormat.StringToByte(strHexTwo);
+            byteValue = StringFormat.StringToByte(strHexTwo);
             outByte[outByte.Length - 3] = byteValue[0];
             outByte[outByte.Length - 2] = byteValue[1];
         }

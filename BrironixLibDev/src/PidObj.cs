@@ -7,11 +7,8 @@
  * reports failure; the exceptions are GetMaxSegment, which returns 32, and WriteAdjustTemp, which
  * returns true. PidPoint stores a program as two parallel lists of temperatures and times.
  */
-using Brironix.LibOther;
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Xml.Serialization;
 
 namespace Brironix.LibDev
 {

@@ -6,7 +6,6 @@
  * writing its P, I, D and temperature, so the selection must come first. Every public operation
  * stores its outcome in the shared MStatus and also returns it.
  */
-using System;
 using System.Globalization;
 using System.Linq;
 
@@ -63,7 +62,7 @@ namespace Brironix.LibDev
         /// Takes the text before the first 'K' and parses it, so "25.30K" gives 25.30. A field with
         /// no 'K', or with non-numeric text before it, gives false and 0.0.
         /// </summary>
-        private bool TryPrase(string strVal, out double data)
+        private bool TryParse(string strVal, out double data)
         {
             int index = strVal.IndexOf('K');
             if (index != -1)
@@ -89,7 +88,7 @@ namespace Brironix.LibDev
         }
 
         // 读取一次温度
-        private bool ReadSpRepart(ref double[] data)
+        private bool ReadSpOnce(ref double[] data)
         {
             if (mProtocolBase != null)
             {
@@ -106,10 +105,10 @@ namespace Brironix.LibDev
                 // is a failed read.
                 string[] arrStr = strTemp.Split(',');
                 double ret = 0.0;
-                if (TryPrase(arrStr[0], out ret))
+                if (TryParse(arrStr[0], out ret))
                 {
                     data[1] = ret;
-                    if (arrStr.Length > 1 && TryPrase(arrStr[1], out ret))
+                    if (arrStr.Length > 1 && TryParse(arrStr[1], out ret))
                     {
                         data[0] = ret;
                         return true;
@@ -132,7 +131,7 @@ namespace Brironix.LibDev
             int count = 5;
             while (count-- > 0)
             {
-                if (ReadSpRepart(ref data))
+                if (ReadSpOnce(ref data))
                 {
                     MStatus = true;
                     return MStatus;
@@ -154,9 +153,8 @@ namespace Brironix.LibDev
             // the loop, leaving earlier segments written and the controller not started.
             for (int i = 0; i < mPidSendData.Count; i++)
             {
-                double[] data = new double[2];
                 // Index 1 is passed to SendEx as the temperature and index 0 as the time.
-                data = mPidSendData.GetOnePoint(i);
+                double[] data = mPidSendData.GetOnePoint(i);
                 if (!SendEx(i + 1, data[1], data[0]))
                 {
                     return false;
@@ -342,8 +340,7 @@ namespace Brironix.LibDev
 
         public override double ReadP(int sig)
         {
-            double ret = ReadParse("LOOP:PGAIN ?\r\n");
-            return ret;
+            return ReadParse("LOOP:PGAIN ?\r\n");
         }
 
         /// <summary>
@@ -351,13 +348,11 @@ namespace Brironix.LibDev
         /// </summary>
         public override double ReadI(int sig)
         {
-            double ret = ReadParse("LOOP:IGAIN ?\r\n");
-            return ret;
+            return ReadParse("LOOP:IGAIN ?\r\n");
         }
         public override double ReadD(int sig)
         {
-            double ret = ReadParse("LOOP:DGAIN ?\r\n");
-            return ret;
+            return ReadParse("LOOP:DGAIN ?\r\n");
         }
 
         /// <summary>
@@ -486,8 +481,7 @@ namespace Brironix.LibDev
 
             if (mProtocolBase != null)
             {
-                string strcmd = "LOOP:TABL ";
-                strcmd = "LOOP:TABL " + tableIndex + "\r\n";
+                string strcmd = "LOOP:TABL " + tableIndex + "\r\n";
                 string outCmd = "";
 
                 _tc600Mutex.WaitOne();

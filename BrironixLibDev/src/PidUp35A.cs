@@ -10,7 +10,6 @@
  */
 using System;
 using System.Globalization;
-using System.Text;
 using System.Threading;
 
 namespace Brironix.LibDev
@@ -67,8 +66,7 @@ namespace Brironix.LibDev
             byte[] cmd = new byte[] { 0x01, 0x03, 0x07, 0xD2, 0x00, 0x01, 0x25, 0x47 };
             // Only data[0] receives the measured value, scaled down by decadeFactor from the base
             // class; other slots are left untouched.
-            bool ret = ReadCmd(ref data, cmd, decadeFactor, 10);
-            return ret;
+            return ReadCmd(ref data, cmd, decadeFactor, 10);
         }
 
         public override bool ReadSm(ref double[] data)
@@ -76,8 +74,7 @@ namespace Brironix.LibDev
             byte[] cmd = new byte[] { 0x01, 0x03, 0x0E, 0x1A, 0x00, 0x01, 0xA7, 0x25 };
             // Sends the same frame as ReadWinTempLnpTemperature but divides by decadeFactor rather
             // than a fixed 10, with a shorter wait.
-            bool ret = ReadCmd(ref data, cmd, decadeFactor, 5);
-            return ret;
+            return ReadCmd(ref data, cmd, decadeFactor, 5);
         }
 
         public override bool ReadPow(ref double[] data)
@@ -86,15 +83,14 @@ namespace Brironix.LibDev
             byte[] cmd = new byte[] { 0x01, 0x03, 0x07, 0xD4, 0x00, 0x01, 0xC5, 0x46 };
             // The output value is always divided by a fixed 10 rather than decadeFactor, so raw
             // 0x01 0xF4 (500) yields 50.0.
-            bool ret = ReadCmd(ref data, cmd, 10, 5);
-            return ret;
+            return ReadCmd(ref data, cmd, 10, 5);
         }
         /// <summary>
         /// Returns the controller's current segment as a zero-based index into
         /// mPidSendData.sendTimes: raw 3 becomes 2, while raw 0 stays 0. If nothing is sent, the
         /// zeroed reply also gives segment 0.
         /// </summary>
-        private int ReadSigment()
+        private int ReadSegment()
         {
             int segment = 0;
             double[] data = new double[2];
@@ -116,10 +112,10 @@ namespace Brironix.LibDev
         * 日期:2018.11.1
         * 修改：
         * -----------------------------------------*/
-        private bool ReadRemainTime(int sigment, ref double passTimes, ref double remainTimes)
+        private bool ReadRemainTime(int segment, ref double passTimes, ref double remainTimes)
         {
             //0107 E0 0001 D5 48
-            int RemainTime = 9999;
+            int remainTime = 9999;
             // Remaining program time is the device's remaining time for the running segment plus
             // the planned times of all later segments; elapsed time is PidSpendTotalTime minus
             // that sum.
@@ -153,7 +149,7 @@ namespace Brironix.LibDev
             }
             // Remaining time of the running segment, read as a signed 16-bit value from reply
             // bytes 3 and 4.
-            RemainTime = (short)((data[0] << 8) | data[1]);
+            remainTime = (short)((data[0] << 8) | data[1]);
 
             // With no uploaded program, both outputs are 0 even though the device replied.
             if (mPidSendData == null || !(mPidSendData.sendTimes.Count > 0))
@@ -163,26 +159,26 @@ namespace Brironix.LibDev
             }
             else
             {
-                // Example: sigment 1, sendTimes {10,20,30,40} and a device value of 5 adds 30 and
+                // Example: segment 1, sendTimes {10,20,30,40} and a device value of 5 adds 30 and
                 // 40 to give 75; with PidSpendTotalTime 100, passTimes becomes 25 and remainTimes
                 // 75.
-                for (int i = sigment + 1; i < mPidSendData.sendTimes.Count; i++)
+                for (int i = segment + 1; i < mPidSendData.sendTimes.Count; i++)
                 {
-                    RemainTime += (int)(mPidSendData.sendTimes[i]);
+                    remainTime += (int)(mPidSendData.sendTimes[i]);
                 }
                 // avgRemainTime is the total divided by RunningTimes+1; RunningIndex advances
                 // whenever the computed remaining time is at least that average and a total is
                 // set.
                 double avgRemainTime = (PidSpendTotalTime / (RunningTimes + 1));
-                if (avgRemainTime <= RemainTime && PidSpendTotalTime > 0)
+                if (avgRemainTime <= remainTime && PidSpendTotalTime > 0)
                 {
                     RunningIndex++;
                 }
                 // Without a positive total, both outputs are 0.
                 if (PidSpendTotalTime > 0)
                 {
-                    passTimes = (int)PidSpendTotalTime - RemainTime;
-                    remainTimes = RemainTime;
+                    passTimes = (int)PidSpendTotalTime - remainTime;
+                    remainTimes = remainTime;
                 }
                 else
                 {
@@ -194,28 +190,28 @@ namespace Brironix.LibDev
         }
 
         /// <summary>
-        /// Returns 1 when segment sigment raises the set temperature by at most 0.5 over the
+        /// Returns 1 when the given segment raises the set temperature by at most 0.5 over the
         /// previous segment and remainTime is below the total minus the planned time through this
         /// segment plus 10; otherwise -1, including for segment 0 or no program. Example: temps
-        /// {20,50,50}, times {10,30,60}, total 100, sigment 2 gives a rise of 0 and a threshold of
+        /// {20,50,50}, times {10,30,60}, total 100, segment 2 gives a rise of 0 and a threshold of
         /// 100-100+10 = 10, so remainTime 5 returns 1.
         /// </summary>
-        private int IsStanbyTemperture(int sigment, int remainTime)
+        private int IsStandbyTemperature(int segment, int remainTime)
         {
-            if (sigment <= 0 || mPidSendData == null)
+            if (segment <= 0 || mPidSendData == null)
             {
                 return -1;
             }
-            double increaseTemperture =
-                 mPidSendData.sendTemps[sigment] - mPidSendData.sendTemps[sigment - 1];
+            double increaseTemperature =
+                 mPidSendData.sendTemps[segment] - mPidSendData.sendTemps[segment - 1];
             double curSpendTime = 0;
-            for (int i = 0; i <= sigment; i++)
+            for (int i = 0; i <= segment; i++)
             {
                 curSpendTime += mPidSendData.sendTimes[i];
             }
             //用程序设定的总时间-程序剩余时间，如果该段有采用时间控温，则不到设定时间，不具有代表性。
             curSpendTime = PidSpendTotalTime - curSpendTime + 10;
-            if (increaseTemperture <= 0.5 && remainTime < curSpendTime)
+            if (increaseTemperature <= 0.5 && remainTime < curSpendTime)
             {
                 return 1;
             }
@@ -244,7 +240,7 @@ namespace Brironix.LibDev
             ret &= ReadPv(ref pv);
             data[0] = pv[0];
 
-            data[5] = ReadSigment();
+            data[5] = ReadSegment();
             double passTimes = -1;
             double remainTimes = -1;
             // The segment just read is passed on, so the remaining-time sum starts after the
@@ -269,7 +265,7 @@ namespace Brironix.LibDev
                     ret &= ReadPv(ref pv);
                     data[0] = pv[0];
 
-                    data[5] = ReadSigment();
+                    data[5] = ReadSegment();
                     passTimes = -1;
                     remainTimes = -1;
                     ReadRemainTime((int)data[5], ref passTimes, ref remainTimes);
@@ -338,13 +334,12 @@ namespace Brironix.LibDev
             // Upload order matters: the program is stopped and deleted before any segment is
             // written, and it is started only after the run command and a 300 ms pause. temp must
             // be non-empty, and time must be at least as long as temp.
-            byte[] cmd = new byte[128];
             /*Stop*/
             StartOrStop(false);
             /*Delete*/
-            DelProgroum(1);
+            DelProgram(1);
             /*Write the Number of program segments */
-            WriteProgroum(1);
+            WriteProgram(1);
             /*Write the initial value of the program */
             WriteStartTemp(temp[0]);
             // Each segment writes its temperature, then its time. The first segment whose writes
@@ -358,9 +353,9 @@ namespace Brironix.LibDev
                 Thread.Sleep(10);
             }
             /*Write Program running Number of times*/
-            WirteProgramRepet(temp.Length);
+            WriteProgramRepeat(temp.Length);
             /*Run*/
-            RunProgroum(1);
+            RunProgram(1);
             Thread.Sleep(300);
             StartOrStop(true);
             // Only a segment failure returns early; otherwise the result is MStatus from the final
@@ -399,23 +394,23 @@ namespace Brironix.LibDev
         * 日期:2018.11.1
         * 修改：
         * -----------------------------------------*/
-        private bool WriteProgroum(int iSegmentNum)
+        private bool WriteProgram(int iSegmentNum)
         {
             /*协议规定写入经常使用区,EEP?ROM断电保存一次写入即可, RAM写入是改变不变的等待时间*/
             byte[] cmd =new byte[8]{ 0x01,0x06,0x20,0x08,0x00,0x00,0x93,0xC8};
 
-            byte[] RunOrEdit1 = new byte[8]{ 0x01,0x06,0x1F,0x40,0x00,0x01,0x93,0xC8 };
-            byte[] RunOrEdit2 = new byte[8]{ 0x01,0x06,0x1F,0xA4,0x00,0x01,0x93,0xC8 };
+            byte[] runOrEdit1 = new byte[8]{ 0x01,0x06,0x1F,0x40,0x00,0x01,0x93,0xC8 };
+            byte[] runOrEdit2 = new byte[8]{ 0x01,0x06,0x1F,0xA4,0x00,0x01,0x93,0xC8 };
             // The segment count goes big-endian into bytes 4 and 5, so 1 gives 0x00 0x01.
             cmd[4] = (byte)(iSegmentNum >> 8);
             cmd[5] = (byte)(iSegmentNum);
             modbus_crc16(ref cmd);
-            modbus_crc16(ref RunOrEdit1);
-            modbus_crc16(ref RunOrEdit2);
+            modbus_crc16(ref runOrEdit1);
+            modbus_crc16(ref runOrEdit2);
             // Two fixed frames writing value 1 are sent before the segment-count frame; only the
             // last frame's result is returned.
-            WriteCmd(RunOrEdit1, 10);
-            WriteCmd(RunOrEdit2, 10);
+            WriteCmd(runOrEdit1, 10);
+            WriteCmd(runOrEdit2, 10);
             return WriteCmd(cmd, 10);
         }
         /* -----------------------------------------
@@ -425,18 +420,18 @@ namespace Brironix.LibDev
         * 日期:2018.11.1
         * 修改：
         * -----------------------------------------*/
-        private bool DelProgroum(int iSegmentNum)
+        private bool DelProgram(int iSegmentNum)
         {
             byte[] cmd = new byte[] { 0x01, 0x06, 0x23, 0x1E, 0x00, 0x01, 0xF3, 0xC8 };
-            byte[] RunOrEdit = new byte[] { 0x01, 0x06, 0x23, 0x1F, 0x00, 0x01, 0xF3, 0xC8 };
+            byte[] runOrEdit = new byte[] { 0x01, 0x06, 0x23, 0x1F, 0x00, 0x01, 0xF3, 0xC8 };
             cmd[4] = (byte)(iSegmentNum >> 8);
             cmd[5] = (byte)(iSegmentNum);
             modbus_crc16(ref cmd);
             // The first frame gets a wait of 100, longer than the other writes, and only the
             // second frame's result is returned.
             WriteCmd(cmd, 100);
-            modbus_crc16(ref RunOrEdit);
-            return WriteCmd(RunOrEdit, 10);
+            modbus_crc16(ref runOrEdit);
+            return WriteCmd(runOrEdit, 10);
         }
         /* -----------------------------------------
         * 功能：运行程序
@@ -445,7 +440,7 @@ namespace Brironix.LibDev
         * 日期:2018.11.1
         * 修改：
         * -----------------------------------------*/
-        private bool RunProgroum(int iSegmentNum)
+        private bool RunProgram(int iSegmentNum)
         {
             byte[] cmd = new byte[] { 0x01, 0x06, 0x09, 0x11, 0x00, 0x00, 0xF3, 0xC8 };
             // iSegmentNum goes big-endian into the value bytes, and the check bytes are recomputed
@@ -462,7 +457,7 @@ namespace Brironix.LibDev
         * 日期:2018.11.1
         * 修改：
         * -----------------------------------------*/
-        private bool WirteProgramRepet(int segment)
+        private bool WriteProgramRepeat(int segment)
         {
             // A negative RunningTimes is forced to 1 and stored back, so it also changes the
             // divisor used in ReadRemainTime; zero is sent as is.
@@ -471,21 +466,21 @@ namespace Brironix.LibDev
                 RunningTimes = 1;
             }
             byte[] cmd = new byte[] { 0x01, 0x06, 0x1F, 0x59, 0x00, 0x00, 0x93, 0xC8 };
-            byte[] cmdYCbz = new byte[] { 0x01, 0x06, 0x1F, 0x5A, 0x00, 0x01, 0x93, 0xC8 };//结束方式 原处保直才行
+            byte[] cmdEndMode = new byte[] { 0x01, 0x06, 0x1F, 0x5A, 0x00, 0x01, 0x93, 0xC8 };//结束方式 原处保直才行
             byte[] cmdSegment = new byte[] { 0x01, 0x06, 0x1F, 0x5B, 0x00, 0x01, 0x93, 0xC8 };
             cmd[4] = (byte)(RunningTimes >> 8);
             cmd[5] = (byte)RunningTimes;
-            cmdYCbz[4] = 0x00;
-            cmdYCbz[5] = 0x01;
+            cmdEndMode[4] = 0x00;
+            cmdEndMode[5] = 0x01;
             // segment is the number of program points from Send, so 5 points give 0x00 0x05.
             cmdSegment[4] = (byte)(segment >> 8);
             cmdSegment[5] = (byte)segment;
             modbus_crc16(ref cmd);
-            modbus_crc16(ref cmdYCbz);
+            modbus_crc16(ref cmdEndMode);
             modbus_crc16(ref cmdSegment);
             // Sent in order: end mode 1, segment count, then repeat count; only the repeat-count
             // write decides the result.
-            WriteCmd(cmdYCbz, 10);
+            WriteCmd(cmdEndMode, 10);
             WriteCmd(cmdSegment, 10);
             return WriteCmd(cmd, 10);
         }
@@ -715,12 +710,11 @@ namespace Brironix.LibDev
             // is sent as 1300, bytes 0x05 0x14.
             if (mProtocolBase!= null)
             {
-                int ret = 1;
                 if (isHeat)
                     cmd[3] = 0x57;
                 else
                     cmd[3] = 0x58;
-                int cmdVolt = System.Convert.ToInt32(volt) * 100;
+                int cmdVolt = Convert.ToInt32(volt) * _hundredFactor;
                 cmd[4] = (byte)((cmdVolt & 0xff00) >> 8);
                 cmd[5] = (byte)(cmdVolt & 0xff);
                 // Check bytes are computed over the first six bytes and stored low byte first in
@@ -761,7 +755,7 @@ namespace Brironix.LibDev
                 if ((response[0] == 0x01) && (response[1] == 0x03) && (response[2] == 0x02))
                 {
                     byte[] recvBytes = new byte[2] { response[3], response[4] };
-                    volt = System.Convert.ToInt32(HexbyteToDecDouble(recvBytes));
+                    volt = Convert.ToInt32(HexbyteToDecDouble(recvBytes));
                     MStatus = true;
                 }
                 else MStatus = false;
@@ -921,8 +915,7 @@ namespace Brironix.LibDev
                 else if ((response[0] == 0x01) && (response[1] == 0x03))
                 {
                     byte[] recvBytes = new byte[2] { response[3], response[4] };
-                    double recvValue = ParserData(recvBytes);
-                    result = recvValue / (double)10.0;
+                    result = ParserData(recvBytes) / 10.0;
                     MStatus = true;
                 }
                 else
@@ -971,10 +964,6 @@ namespace Brironix.LibDev
                         findcnt++;
                         if (item.minRadio < recordCurRadio && recordCurRadio <= item.maxRadio)
                         {
-                            //pos 
-                            int nIndex = listMapVoltage.mapVoltages.IndexOf(item);
-                            int nRow = nIndex / 17;
-                            int nCol = nIndex % 17;
                             curVol = item;
                             break;
                         }
@@ -1068,9 +1057,7 @@ namespace Brironix.LibDev
         public static double ParserData(byte[] byteRecv)
         {
             // Two bytes, high byte first, read as a signed 16-bit value: 0xFF 0xFE gives -2.
-            short value = (short)((byteRecv[0] << 8) | byteRecv[1]);
-            double result = value;
-            return result;
+            return (short)((byteRecv[0] << 8) | byteRecv[1]);
         }
 
         /// <summary>

@@ -15,8 +15,6 @@ namespace Brironix.LibDev
 {
     public class PidUp55A : PidObj
     {
-        private readonly int _hundredFactor = 100;
-
         public PidUp55A(string comPortName, int baudRate, int dataBits, PidConfig cfg)
             : base(comPortName, baudRate, dataBits, cfg)
         {
@@ -60,8 +58,7 @@ namespace Brironix.LibDev
             // Reads one register through ReadCmd and divides the signed raw word by decadeFactor.
             // For example, a raw 253 with a decadeFactor of 10 gives 25.3.
             byte[] cmd = {0x01, 0x03, 0x07, 0xd2, 0x00, 0x01, 0x25, 0x47};
-            bool read = ReadCmd(ref data, cmd, decadeFactor, 5);
-            return read;
+            return ReadCmd(ref data, cmd, decadeFactor, 5);
         }
 
         //读设定的温度
@@ -70,8 +67,7 @@ namespace Brironix.LibDev
             // Follows the same path as ReadPv but reads a different register. Only data[0] is
             // written.
             byte[] cmd = {0x01, 0x03, 0x0E, 0x1A, 0x00, 0x01, 0xA7, 0x25};
-            bool read = ReadCmd(ref data, cmd, decadeFactor, 5);
-            return read;
+            return ReadCmd(ref data, cmd, decadeFactor, 5);
         }
 
         public override bool OpenPurge()
@@ -89,7 +85,7 @@ namespace Brironix.LibDev
         }
 
 
-        private int ReadSigment()
+        private int ReadSegment()
         {
             // Reads the running segment number with a factor of 1, so the value is not scaled.
             // modbus_crc16 rewrites the last two bytes before sending, and the ReadCmd result is
@@ -112,7 +108,7 @@ namespace Brironix.LibDev
         }
 
         //读取剩余时间
-        private bool ReadRemainTime(int sigment, ref double passTimes, ref double remainTimes)
+        private bool ReadRemainTime(int segment, ref double passTimes, ref double remainTimes)
         {
             // The total remaining time is the device's remaining time for the current segment plus
             // the times of every later segment in mPidSendData.sendTimes. Elapsed time is
@@ -167,7 +163,7 @@ namespace Brironix.LibDev
             }
             else
             {
-                for (int i = sigment + 1; i < mPidSendData.sendTimes.Count; i++)
+                for (int i = segment + 1; i < mPidSendData.sendTimes.Count; i++)
                 {
                     remainTime += (int) mPidSendData.sendTimes[i];
                 }
@@ -202,22 +198,22 @@ namespace Brironix.LibDev
         }
 
         //判断是否是稳定阶段 1:是稳定阶段 -1:不是
-        private int IsStanbyTemperture(int sigment, int remainTime)
+        private int IsStandbyTemperature(int segment, int remainTime)
         {
             // Returns 1 only when three conditions hold. The segment must be past the first one.
             // The step from the previous segment's temperature must be at most 0.5, and any
             // cooling step satisfies this. The remaining time must be below PidSpendTotalTime
-            // minus the times through this segment, plus 10. sigment must be a valid index into
+            // minus the times through this segment, plus 10. segment must be a valid index into
             // sendTemps and sendTimes.
-            if (sigment <= 0 || mPidSendData == null)
+            if (segment <= 0 || mPidSendData == null)
             {
                 return -1;
             }
 
-            double diff = mPidSendData.sendTemps[sigment] - mPidSendData.sendTemps[sigment - 1];
+            double diff = mPidSendData.sendTemps[segment] - mPidSendData.sendTemps[segment - 1];
 
             double passTimes = 0;
-            for (int i = 0; i <= sigment; i++)
+            for (int i = 0; i <= segment; i++)
             {
                 passTimes += mPidSendData.sendTimes[i];
             }
@@ -250,7 +246,7 @@ namespace Brironix.LibDev
             double[] pv = new double[2];
             read &= ReadPv(ref pv);
             data[0] = pv[0];
-            data[5] = ReadSigment();
+            data[5] = ReadSegment();
 
 
             double passTime = -1;
@@ -260,7 +256,7 @@ namespace Brironix.LibDev
             ReadRemainTime((int) data[5], ref passTime, ref remainTime);
             data[2] = passTime;
             data[3] = remainTime;
-            data[4] = IsStanbyTemperture((int) data[5], (int) data[3]);
+            data[4] = IsStandbyTemperature((int) data[5], (int) data[3]);
 
 
             return read;
@@ -290,16 +286,15 @@ namespace Brironix.LibDev
 
         public bool Send(double[] temp, double[] time)
         {
-            byte[] responseData = new byte[128];
             // The program is stopped before it is rewritten. The results of the stop, delete,
             // program and start-temperature steps are ignored. temp and time must have equal
             // length, and temp must not be empty because temp[0] is used. The returned value is
             // MStatus from the final start command.
             StartOrStop(false);
             // 1 删除程序段
-            DelProgroum(1);
+            DelProgram(1);
             //2 写入程序
-            WriteProgroum(1);
+            WriteProgram(1);
             //3 写入初始温度
             WriteStartTemp(temp[0]);
             //5 写入温度和时间
@@ -317,9 +312,9 @@ namespace Brironix.LibDev
 
             // Runs after all segments are written. It sends the repeat count and the number of
             // segments, which is temp.Length.
-            WirteProgramRepet(temp.Length);
+            WriteProgramRepeat(temp.Length);
             //6 运行程序段
-            RunProgroum(1);
+            RunProgram(1);
             // Waits 300 ms between selecting the program and issuing the start command.
             Thread.Sleep(300);
             StartOrStop(true);
@@ -353,7 +348,7 @@ namespace Brironix.LibDev
 
 // 设置程序
 // iSegmentNum:设置最大的段数
-        private bool WriteProgroum(int iSegmentNum)
+        private bool WriteProgram(int iSegmentNum)
         {
             // Sends three single-register writes in order: two fixed writes of value 1, then
             // iSegmentNum. Only the last write's result is returned. The placeholder trailing
@@ -361,22 +356,22 @@ namespace Brironix.LibDev
             byte[] cmd = {0x01, 0x06, 0x20, 0x08, 0x00, 0x00, 0x93, 0xc8};
 
             //1 删除程序段
-            byte[] delSegCMd = {0x01, 0x06, 0x1f, 0x40, 0x00, 0x01, 0x93, 0xc8};
-            byte[] delCMd = {0x01, 0x06, 0x1f, 0xa4, 0x00, 0x01, 0x93, 0xc8};
+            byte[] delSegCmd = {0x01, 0x06, 0x1f, 0x40, 0x00, 0x01, 0x93, 0xc8};
+            byte[] delCmd = {0x01, 0x06, 0x1f, 0xa4, 0x00, 0x01, 0x93, 0xc8};
             // The value is placed big-endian in bytes 4–5, so iSegmentNum 1 becomes 0x00 0x01.
             cmd[4] = (byte) ((ushort) iSegmentNum >> 8);
             cmd[5] = (byte) iSegmentNum;
 
             modbus_crc16(ref cmd);
-            modbus_crc16(ref delSegCMd);
-            modbus_crc16(ref delCMd);
-            WriteCmd(delSegCMd, 10);
-            WriteCmd(delCMd, 10);
+            modbus_crc16(ref delSegCmd);
+            modbus_crc16(ref delCmd);
+            WriteCmd(delSegCmd, 10);
+            WriteCmd(delCmd, 10);
             return WriteCmd(cmd, 10);
         }
 
         //  删除程序段 0号段 false:写失败/true :写成功
-        private bool DelProgroum(int iSegmentNum)
+        private bool DelProgram(int iSegmentNum)
         {
             // Writes iSegmentNum to the first register, waiting 100, and then 1 to the second
             // register, waiting 10. Only the second write decides the result.
@@ -402,7 +397,7 @@ namespace Brironix.LibDev
 
         //运行程序
         //参1：0
-        private bool RunProgroum(int iSegmentNum)
+        private bool RunProgram(int iSegmentNum)
         {
             // Writes iSegmentNum big-endian into a single register. Send passes 1.
             byte[] cmd = {0x01, 0x06, 0x09, 0x11, 0x00, 0x00, 0xf3, 0xc8};
@@ -425,7 +420,7 @@ namespace Brironix.LibDev
         /// </summary>
         /// <param name="segment">总共段数</param>
         /// <returns></returns>
-        private bool WirteProgramRepet(int segment)
+        private bool WriteProgramRepeat(int segment)
         {
             // A negative RunningTimes is replaced by 1, while 0 is kept. Because the field is
             // shared, the new value also changes the divisor RunningTimes + 1 in ReadRemainTime.
@@ -485,7 +480,7 @@ namespace Brironix.LibDev
         }
 
 // 多个温度或则时间写入
-        private bool WriteMulitCmd(int addr, double[] data, int start, int end)
+        private bool WriteMultiCmd(int addr, double[] data, int start, int end)
         {
             // Builds a function 0x10 (write multiple registers) frame. It contains the address,
             // the function, the start register, the register count taken from the low byte of
@@ -539,7 +534,7 @@ namespace Brironix.LibDev
          * @param  连续的空间double型温度数组
          * @return 		bool 是否发送成功执行成功
         */
-        private bool WriteMulitTempCmd(double[] temperature)
+        private bool WriteMultiTempCmd(double[] temperature)
         {
             // Scales the caller's array in place by decadeFactor and truncates the results, so the
             // caller's values change.
@@ -552,13 +547,13 @@ namespace Brironix.LibDev
             // rest go from register 8302 on. For example, 60 values go out as 0–48 and then 49–59.
             if (temperature.Length >= 49)
             {
-                var dbool = WriteMulitCmd(8203, temperature, 0, 49);
-                dbool &= WriteMulitCmd(8302, temperature, 49,
+                var dbool = WriteMultiCmd(8203, temperature, 0, 49);
+                dbool &= WriteMultiCmd(8302, temperature, 49,
                     temperature.Length);
                 return dbool;
             }
 
-            return WriteMulitCmd(8203, temperature, 0, temperature.Length);
+            return WriteMultiCmd(8203, temperature, 0, temperature.Length);
         }
 
         /**
@@ -566,19 +561,19 @@ namespace Brironix.LibDev
       * @param  连续的空间double型时间数组
       * @return 		bool 是否发送成功执行成功
      */
-        private bool WriteMulitTimeCmd(double[] times)
+        private bool WriteMultiTimeCmd(double[] times)
         {
-            // Uses the same split as WriteMulitTempCmd but with registers 8603 and 8702, and the
+            // Uses the same split as WriteMultiTempCmd but with registers 8603 and 8702, and the
             // times are sent without scaling.
             if (times.Length >= 49)
             {
-                var dbool = WriteMulitCmd(8603, times, 0, 49);
-                dbool &= WriteMulitCmd(8702, times, 49,
+                var dbool = WriteMultiCmd(8603, times, 0, 49);
+                dbool &= WriteMultiCmd(8702, times, 49,
                     times.Length);
                 return dbool;
             }
 
-            return WriteMulitCmd(8603, times, 0, times.Length);
+            return WriteMultiCmd(8603, times, 0, times.Length);
         }
 
 // 单段温度写入

@@ -2,10 +2,6 @@
  * Defines SigmentRadio, a pair of a segment number and a ratio value, both held in public fields.
  */
 using System;
-using System.IO.Ports;
-using System.Xml.Serialization;
-using Brironix.LibComm;
-using Brironix.LibOther;
 
 namespace Brironix.LibDev
 {
@@ -34,8 +30,7 @@ namespace Brironix.LibDev
         /// </summary>
         public SigmentRadio CloneMapVoltage()
         {
-            var sigment = new SigmentRadio {sigment = this.sigment, radio = this.radio};
-            return sigment;
+            return new SigmentRadio {sigment = this.sigment, radio = this.radio};
         }
     }
 }

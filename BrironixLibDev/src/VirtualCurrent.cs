@@ -4,8 +4,6 @@
  */
 using System.Collections.Generic;
 using System.IO.Ports;
-using Brironix.LibComm;
-using Brironix.LibDev;
 
 namespace Brironix.LibDev
 {

@@ -6,9 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
-using Brironix.LibComm;
-using Brironix.LibOther;
-using System.Security.Policy;
 
 namespace Brironix.LibDev
 {
@@ -71,9 +68,8 @@ namespace Brironix.LibDev
 
         public override string ReadVersion()
         {
-            var strRet = "BriroNix";
             MStatus = true;
-            return strRet;
+            return "BriroNix";
         }
 
         /// <summary>

@@ -5,9 +5,6 @@
  * When fewer than two points remain, the set point returns to 20 with no step. All other commands
  * report success, or 0 for the PID reads, without any effect.
  */
-using System;
-using System.Xml.Serialization;
-using Brironix.LibComm;
 using System.IO.Ports;
 using System.Collections.Generic;
 
@@ -17,13 +14,13 @@ namespace Brironix.LibDev
     {
         /// <summary>
         /// Ramp state shared by SendOnePoint and ReadSp. stepSP is the change per ReadSp call,
-        /// baseSP the current set point, totalSec the calls left in the segment, and sigment the
+        /// baseSP the current set point, totalSec the calls left in the segment, and segment the
         /// reported segment count.
         /// </summary>
         private double stepSP = 0.5;
         private double baseSP = 20;
         private int totalSec = 0;
-        private int sigment = 0;
+        private int segment = 0;
         public VirtualPid(string comPortName, int baudRate, int dataBits, PidConfig cfg)
             : base(comPortName, baudRate, dataBits, cfg) //构造函数 可不改动
         {
@@ -66,12 +63,12 @@ namespace Brironix.LibDev
             {
                 return true;
             }
-            sigment++;
+            segment++;
             totalSec = (int)mPidSendData.sendTimes[1];
-            baseSP = (double)mPidSendData.sendTemps[0];
+            baseSP = mPidSendData.sendTemps[0];
             // Temperatures 20 and 80 with sendTimes[1] of 60 give a step of 1.0 for 60 calls. The
             // time is truncated to int for the call count. Remove(0) then drops the first point.
-            stepSP = ((double)mPidSendData.sendTemps[1] - (double)mPidSendData.sendTemps[0])/ mPidSendData.sendTimes[1];
+            stepSP = (mPidSendData.sendTemps[1] - mPidSendData.sendTemps[0])/ mPidSendData.sendTimes[1];
             mPidSendData.Remove(0);
             return true;
         }
@@ -90,10 +87,10 @@ namespace Brironix.LibDev
                 // segment count goes up.
                 if (totalSec <= 0)
                 {
-                    sigment++;
+                    segment++;
                     totalSec = (int)mPidSendData.sendTimes[1];
-                    baseSP = (double)mPidSendData.sendTemps[0];
-                    stepSP = ((double)mPidSendData.sendTemps[1] - (double)mPidSendData.sendTemps[0]) / mPidSendData.sendTimes[1];
+                    baseSP = mPidSendData.sendTemps[0];
+                    stepSP = (mPidSendData.sendTemps[1] - mPidSendData.sendTemps[0]) / mPidSendData.sendTimes[1];
                     mPidSendData.Remove(0);
                 }
             }
@@ -103,7 +100,7 @@ namespace Brironix.LibDev
                 // 0 and segment 0. totalSec keeps falling below zero on later calls.
                 if (totalSec <= 0)
                 {
-                    sigment = 0;
+                    segment = 0;
                     baseSP = 20;
                     stepSP = 0;
                 }
@@ -118,7 +115,7 @@ namespace Brironix.LibDev
             data[0] = baseSP;
             data[2] = 0;
             data[3] = 100;
-            data[5] = sigment;
+            data[5] = segment;
             data[4] = 0;
             return true;
         }

@@ -108,15 +108,15 @@ namespace Brironix.LibDev
             // Averages the answered ones of three ReadData results and rounds to three decimals, so
             // the readings 1.2, 1.2 and a failed one give 1.2. With none answered dt is left as it
             // was and false is returned.
-            double dRsultada = 0;
+            double dResult = 0;
             int nNum = 3;
             int nRead = 0;
             for (int i = 0; i < nNum; i++)
             {
-                double dRsultadaTemp = ReadData();
+                double dResultTemp = ReadData();
                 if (MStatus)
                 {
-                    dRsultada += dRsultadaTemp;
+                    dResult += dResultTemp;
                     nRead++;
                 }
             }
@@ -124,7 +124,7 @@ namespace Brironix.LibDev
             MStatus = nRead > 0;
             if (MStatus)
             {
-                dt[0] = Math.Round(dRsultada / nRead, 3);
+                dt[0] = Math.Round(dResult / nRead, 3);
             }
             return MStatus;
         }

@@ -14,7 +14,6 @@
  * Stream is set the board sends on its own, every 20 ms, the marker "1" CR LF and the two bytes
  * of Raw1. While Mute holds a count, that many requests go unanswered.
  */
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
