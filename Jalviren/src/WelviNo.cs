@@ -207,7 +207,7 @@ namespace Jalviren
                 _oConfMapVolt?.Save();
                 // The profile is sent after the table, and only its success starts point feeding
                 // in ReadAll.
-                bool isOk = _oTstDev.LnpSend(_lstSendVol, _oConfMapVolt);
+                _oTstDev.LnpSend(_lstSendVol, _oConfMapVolt);
                 if (_oTstDev.Send(arrTemp, arrTime))
                 {
                     _bTspWorkFlag = true;
@@ -221,9 +221,9 @@ namespace Jalviren
         /// 计算加热电压和温度表
         /// </summary>
         /// <param name="nowTemp"></param>
-        /// <param name="passTiems"></param>
+        /// <param name="passTimes"></param>
         /// <param name="radioT"></param>
-        private void CalcVolMap(double nowTemp, double passTiems, double radioT)
+        private void CalcVolMap(double nowTemp, double passTimes, double radioT)
         {
             if (_oConfMapVolt == null)
             {

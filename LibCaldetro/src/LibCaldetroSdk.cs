@@ -22,7 +22,7 @@ namespace LibCaldetro
         /// Send rejects any target temperature outside these limits and contacts no device when it
         /// does.
         /// </summary>
-        private readonly double _dMaxTemp = 500; private readonly double _dMInTemp = -200;
+        private readonly double _dMaxTemp = 500; private readonly double _dMinTemp = -200;
         /// <summary>
         /// Send multiplies these by 60 before comparing, so the allowed segment rate range is -24
         /// to 60.
@@ -173,11 +173,10 @@ namespace LibCaldetro
             _mSendVol.Clear();
 
             double passTime = 0;
-            double startTemp = 0;
             double nextStartTemp = 0;
             double dEndTemp = 0;
             double dNeedTime = 0;
-            double dSigmentRate = 0;
+            double dSegmentRate = 0;
             double dStart = 0;
             double dSectionRate = 0;
             // arrTime must hold at least as many entries as arrTemp, or indexing it throws.
@@ -187,18 +186,17 @@ namespace LibCaldetro
                 dNeedTime = arrTime[i];
 
                 //判断dEndTemp是否在上下限范围内
-                if (dEndTemp > _dMaxTemp || dEndTemp < _dMInTemp)//超过限制温度
+                if (dEndTemp > _dMaxTemp || dEndTemp < _dMinTemp)//超过限制温度
                     return false;
 
                 #region//计算曲线
                 if (i == 0)
                 {
-                    startTemp = 0;
                     nextStartTemp = dEndTemp;
 
                     // nextStartTemp was just set to dEndTemp, so the first step's rate is always 0
                     // and passes the check below.
-                    dSigmentRate = (dEndTemp - nextStartTemp) / dNeedTime * 60;//单位---》分钟
+                    dSegmentRate = (dEndTemp - nextStartTemp) / dNeedTime * 60;//单位---》分钟
                     dStart = dEndTemp;
                     dSectionRate = 0;
                 }
@@ -207,20 +205,17 @@ namespace LibCaldetro
                     // Scaled by 60 as the first step's rate is. For example, going from 100 to 200
                     // with time 300 gives 20, which lies inside the -24 to 60 range. A zero time
                     // with different temperatures gives an infinite rate, which is rejected.
-                    dSigmentRate = (dEndTemp - arrTemp[i - 1]) / dNeedTime * 60;
+                    dSegmentRate = (dEndTemp - arrTemp[i - 1]) / dNeedTime * 60;
                     dStart = arrTemp[i - 1];
-                    dSectionRate = dSigmentRate;
+                    dSectionRate = dSegmentRate;
                 }
                 #endregion
 
                 //计算计算曲线是否超限
-                if (dSigmentRate < (_dMinRate * 60) || dSigmentRate > (_dMaxRate * 60))
+                if (dSegmentRate < (_dMinRate * 60) || dSegmentRate > (_dMaxRate * 60))
                     return false;
 
-                int nCnt = (int)Math.Abs(dEndTemp - dStart) / 50;//每段50度取一个点,温度差取整
-                double dTempDiv = passTime;
-
-                CalcVolMap(dEndTemp, dTempDiv + dNeedTime, dSectionRate);
+                CalcVolMap(dEndTemp, passTime + dNeedTime, dSectionRate);
             }
             //电压值输入给控制板派生类
             if (mPidDev != null)
@@ -230,12 +225,12 @@ namespace LibCaldetro
                 if (gConfigMapVoltages != null) gConfigMapVoltages.Save();//保存到ini
                 mPidDev.LnpSend(_mSendVol,gConfigMapVoltages);
                 // The caller gets the device's own result for the raw program.
-                return (mPidDev.Send(arrTemp, arrTime));
+                return mPidDev.Send(arrTemp, arrTime);
             }
             return false;
         }
 
-        private void CalcVolMap(double nowTemp, double passTiems, double radioT)
+        private void CalcVolMap(double nowTemp, double passTimes, double radioT)
         {
             if (gConfigMapVoltages==null)return;
             int mode = 0;
