@@ -160,13 +160,13 @@ namespace Brironix.LibComm
             SocketCreateConnect();
         }
         #endregion
-        private void SetXinTiao()
+        private void SetKeepAlive()
         {
             //设置客户端
             //1代表启用，后两个值依次为空闲多久开始检测和检测间隔，毫秒为单位。等同于1，5000，2000
             //连接空闲5000毫秒后开始心跳检测，之后每2000毫秒发送1次检测包，一旦检测失败，就关闭连接。
-            byte[] KeepAlive = new byte[] { 1, 0, 0, 0, 136, 19, 0, 0, 208, 7, 0, 0 };
-            theSocket.IOControl(IOControlCode.KeepAliveValues, KeepAlive, null);
+            byte[] keepAlive = new byte[] { 1, 0, 0, 0, 136, 19, 0, 0, 208, 7, 0, 0 };
+            theSocket.IOControl(IOControlCode.KeepAliveValues, keepAlive, null);
         }
 
         #region  创建和连接端口并发送数据
