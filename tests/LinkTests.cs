@@ -53,8 +53,12 @@ namespace Brironix.Tests
             Assert.Equal(2, meter.Get("SAMPle:RATE"));
             Assert.True(link.Close());
             Assert.False(link.SendData("SAMPle:RATE 3\r\n", 10));
-            // Started again, the link connects a new socket.
+            // Started again, the link connects a new socket at its first use; a read starts that
+            // connect without sending, and the exchange waits for it as the first one did.
             Assert.True(link.Start());
+            var bytes = new byte[16];
+            link.ReadData(ref bytes);
+            Thread.Sleep(1000);
             Assert.Equal(15, link.SendCommand("FETC?\r\n", ref text, 10));
         }
 
